@@ -1,0 +1,4 @@
+public enum Axis
+{
+    X, Y
+}

@@ -1,0 +1,4 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public delegate void ButtonDelegateAction(Button button);

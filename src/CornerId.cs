@@ -1,0 +1,4 @@
+public enum CornerId
+{
+    LB, RB, RT, LT, InLB, InRB, InRT, InLT, None
+}

@@ -1,0 +1,4 @@
+public enum Direction
+{
+	Left, Down, Right, Up
+}

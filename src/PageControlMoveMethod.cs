@@ -1,0 +1,1 @@
+public delegate void PageControlMoveMethod(int pageA, int pageB, float f);

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[System.Serializable]
+public enum ProgressState
+{
+    Locked,
+    Unsolved,
+    Solved,
+    Mastered
+};

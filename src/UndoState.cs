@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum UndoState
+{
+	None,
+	Undo,
+	Reset	
+}
