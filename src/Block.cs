@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-public delegate bool BlockEventMethod();
-
 public class Block : MonoBehaviour {
 
   public static Vector2 Size = new Vector2(0.72f, 0.7f);

@@ -1,20 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public enum CornerId {
-	LB,	// 0
-	LT,	// 1
-	RB,	// 2
-	RT,	// 3
-
-	InLB,	// 4
-	InLT,	// 5
-	InRB,	// 6
-	InRT,	// 7
-
-	None
-}
-
 public class BlockCollider {
 	public const float Radius	= 0.18f;
 	public const float Thickness	= 0.36f;

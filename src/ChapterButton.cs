@@ -19,7 +19,7 @@ public class ChapterButton : StateButton {
 		if (label.gameObject.activeSelf != interactive) {
 			label.gameObject.SetActive(interactive);
 		}
-		if (MetaCam.PreferredMenuResolution < MetaSpriteResolution.NativeRes) {
+		if (MetaCam.PreferredMenuResolution < MenuResolution.r1x) {
 			label.transform.localPosition = (_state == ProgressState.Unsolved) ? unlockedLabelHandPos : defaultLabelHandPos;
 		} else {
 			label.transform.localPosition = (_state == ProgressState.Unsolved) ? unlockedLabelPos : defaultLabelPos;

@@ -53,6 +53,22 @@ public class Edge {
         box.y += translate.y;
     }
 
+    /**
+     * Whether this edge and a facing edge (opposite normal) overlap. overlap is the move along
+     * the axis that takes this edge's outer side back to the other's outer side.
+     */
+    public bool Intersects(Edge other, out Vector2 overlap) {
+        overlap = Vector2.zero;
+        if (normal != -other.normal || !box.Intersects(other.box)) {
+            return false;
+        }
+        float depth = axis == Axis.X
+            ? (normal.x > 0 ? box.r - other.box.l : other.box.r - box.l)
+            : (normal.y > 0 ? box.t - other.box.b : other.box.t - box.b);
+        overlap = -normal * depth;
+        return true;
+    }
+
     public override string ToString() {
         return "[Edge: " + axis + " " + collLock + "]";
     }

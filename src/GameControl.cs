@@ -450,7 +450,7 @@ public class GameControl : MonoBehaviour
     /**
      * Returns null if there is no puzzle data
      */
-    public PuzzleData GetPuzzleData(string name) {
+    public PuzzleData GetPuzzleData(string name = null) {
         PuzzleData pd = data.GetPuzzleData(name, false);
         if (pd != null)
             return pd.Clone();
@@ -458,7 +458,7 @@ public class GameControl : MonoBehaviour
             return null;
     }
 
-    public ProgressState GetPuzzleState(string name) {
+    public ProgressState GetPuzzleState(string name = null) {
         PuzzleData pd = data.GetPuzzleData(name, true);
         return pd.state;
     }
@@ -478,7 +478,7 @@ public class GameControl : MonoBehaviour
                 int nextChapterIndex = currentChapterIndex + 1;
                 string nextChapterName = GetChapterName(nextChapterIndex);
                 ChapterData cd = GetChapterData(nextChapterName);
-                if (cd == null || cd.state == ProgressState.New) {
+                if (cd == null || cd.state == ProgressState.Locked) {
                     Debug.Log("Unlock next chapter: " + nextChapterIndex);
                     this.SetChapterState(nextChapterName, ProgressState.Unsolved);
                     chapterToUnlock = nextChapterIndex;
@@ -492,7 +492,7 @@ public class GameControl : MonoBehaviour
             int nextPuzzleIndex = currentPuzzleIndex + 1;
             string nextPuzzleName = cur.puzzleNames[nextPuzzleIndex].name;
             PuzzleData pd = this.GetPuzzleData(nextPuzzleName);
-            if (pd == null || pd.state == ProgressState.New) {
+            if (pd == null || pd.state == ProgressState.Locked) {
                 this.SetPuzzleState(nextPuzzleName, ProgressState.Unsolved);
             }
         }
@@ -529,7 +529,7 @@ public class GameControl : MonoBehaviour
         }
     }
 
-    public bool GetPuzzleMoonPearl(string name) {
+    public bool GetPuzzleMoonPearl(string name = null) {
         PuzzleData pd = data.GetPuzzleData(name, true);
         return pd.moonPearl;
     }
@@ -662,7 +662,7 @@ public class GameControl : MonoBehaviour
                 PuzzleData pd = data.GetPuzzleData(ch.puzzleNames[i].name, unlock);
                 if (pd == null) {
                     moonPearl = false;
-                    bestState = (found || cd != null) ? ProgressState.Unsolved : ProgressState.New;
+                    bestState = (found || cd != null) ? ProgressState.Unsolved : ProgressState.Locked;
                     unlock = false;
                 } else {
                     found = true;
@@ -675,10 +675,10 @@ public class GameControl : MonoBehaviour
                     unlock = pd.state >= ProgressState.Solved || pd.moonPearl;
                 }
             }
-            if (found && bestState == ProgressState.New) {
+            if (found && bestState == ProgressState.Locked) {
                 bestState = ProgressState.Unsolved;
             }
-            cd = data.GetChapterData(ch.name, (bestState > ProgressState.New));
+            cd = data.GetChapterData(ch.name, (bestState > ProgressState.Locked));
             if (cd != null) {
                 if (cd.moonPearl != moonPearl) {
                     cd.moonPearl = moonPearl;

@@ -1231,7 +1231,7 @@ public class PuzzleController : MonoBehaviour
         parent.localPosition = Vector3.zero;
         parent.localRotation = Quaternion.identity;
 
-        if (MetaCam.PreferredMenuResolution > SpriteResolution.r1x)
+        if (MetaCam.PreferredMenuResolution > MenuResolution.r1x)
         {
             parent.localScale = Vector3.one * 0.75f;
         }
@@ -1439,7 +1439,7 @@ public class PuzzleController : MonoBehaviour
 
         // Add the top bar which may change resolution.
 
-        menuBar = (MenuBar)Instantiate(MetaCam.PreferredMenuResolution > SpriteResolution.r1x ? menuBarPrefab : menuBarHandheldPrefab);
+        menuBar = (MenuBar)Instantiate(MetaCam.PreferredMenuResolution > MenuResolution.r1x ? menuBarPrefab : menuBarHandheldPrefab);
         menuBar.transform.parent = Camera.main.transform;
 
         // Optionally sync at most once per run.
@@ -1978,7 +1978,7 @@ public class PuzzleController : MonoBehaviour
         // bar.
         if (messageId != MessageId.None)
         {
-            InGameMessage gui = (InGameMessage)Instantiate(MetaCam.PreferredMenuResolution > SpriteResolution.r1x ? messagePrefab : messageHandheldPrefab);
+            InGameMessage gui = (InGameMessage)Instantiate(MetaCam.PreferredMenuResolution > MenuResolution.r1x ? messagePrefab : messageHandheldPrefab);
             gui.messageId = messageId;
         }
     }

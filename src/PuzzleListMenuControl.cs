@@ -41,7 +41,7 @@ public class PuzzleListMenuControl : MenuControl
 			}
 			button.action = new ButtonDelegateAction(GoToPuzzle);
 			
-			ChapterData cd = GameControl.instance.chapterList[chapterIndex];
+			Chapter cd = GameControl.instance.chapterList[chapterIndex];
 			if (button.itemIndex >= cd.puzzleNames.Count)
 				button.state = ProgressState.Locked;
 		}

@@ -48,7 +48,7 @@ public class StateButton : Button {
   public override void SyncResolution () {
     base.SyncResolution();
 
-    MetaSprites metaSprites = MetaCam.instance.sprites;
+    Spritesheet metaSprites = MetaCam.instance.sprites;
 
     pearlRenderer.sprite = metaSprites.GetMenuSpriteByName(pearlRenderer.sprite.name);
 

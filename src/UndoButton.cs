@@ -1,12 +1,6 @@
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
-public enum UndoState {
-  None,
-  Undo,
-  Reset
-}
-
 public class UndoButton : Button {
   private static string[] anim = new string[8] {
     "undo",
