@@ -7,8 +7,14 @@ using UnityEngine;
 
 internal static class Assets
 {
+	static readonly string[] atlases = { "atlas_1x", "atlas_2x", "atlas_3x", "atlas_4x", "menu_hand_1x", "menu_hand_2x", "menu_1x", "menu_2x" };
+	static readonly HashSet<string> names = new HashSet<string>();
+	static Texture2D[] pages;
+
 	public static void Register()
 	{
+		names.Clear();
+		pages = atlases.Select(a => new Texture2D(4, 4, TextureFormat.RGBA32, false)).ToArray();
 		foreach (string field in new[] { "menuTracks", "puzzleTracks" })
 		{
 			foreach (string track in (string[])typeof(Music).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
@@ -21,54 +27,63 @@ internal static class Assets
 		}
 	}
 
-	// Call after every prefab is built: each atlas holds the names given to Build.BlankSprite so far, and the
-	// names the code composes at run time.
-	public static void Atlases()
+	// Every atlas holds a blank sprite under each name a scene or prefab sprite has (see Build.BlankSprite).
+	public static void Name(string name)
 	{
-		HashSet<string> names = new HashSet<string>(Build.Names);
+		if (pages != null && names.Add(name))
+		{
+			for (int i = 0; i < atlases.Length; i++)
+			{
+				Sprite s = Sprite.Create(pages[i], new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f), 100f);
+				s.name = name;
+				Player.RegisterResource("Atlases/" + atlases[i] + "/" + name, s);
+			}
+		}
+	}
+
+	// The names the code composes at run time.
+	public static void Composed()
+	{
 		foreach (string code in NeighbourCodes())
 		{
-			names.UnionWith(new[] { "st" + code, "cs" + code, "sle" + code });
+			Name("st" + code);
+			Name("cs" + code);
+			Name("sle" + code);
 			for (int h = 1; h <= 3; h++)
 			{
 				for (int r = 0; r < h; r++)
 				{
-					names.Add("rg" + code + "h" + h + "r" + r);
-					names.Add("cr" + code + "h" + h + "r" + r);
+					Name("rg" + code + "h" + h + "r" + r);
+					Name("cr" + code + "h" + h + "r" + r);
 				}
 			}
 		}
 		for (int i = 0; i < 512; i++)
 		{
-			names.Add("dv" + Bits(i, 9));
+			Name("dv" + Bits(i, 9));
 		}
 		for (int i = 0; i < 4; i++)
 		{
-			names.Add("sh" + Bits(i, 2));
+			Name("sh" + Bits(i, 2));
 		}
 		for (int len = 1; len <= 3; len++)
 		{
-			names.UnionWith(new[] { len + "_bottom_sticky", len + "_top_sticky", len + "_left_sticky" });
+			Name(len + "_bottom_sticky");
+			Name(len + "_top_sticky");
+			Name(len + "_left_sticky");
 		}
-		names.Add("Hypno-Block");
+		Name("Hypno-Block");
 		for (int i = 0; i < 8; i++)
 		{
-			names.Add("hypno-0" + i);
+			Name("hypno-0" + i);
 		}
-		names.UnionWith(new[] { "undo", "reset", "reset00", "reset01", "reset02", "reset03", "reset04", "reset05" });
+		foreach (string n in new[] { "undo", "reset", "reset00", "reset01", "reset02", "reset03", "reset04", "reset05" })
+		{
+			Name(n);
+		}
 		foreach (char c in Build.Data("glyphs.txt").Where(c => c >= ' '))
 		{
-			names.Add(c == ' ' ? "_" : c.ToString().ToUpper());
-		}
-		foreach (string atlas in new[] { "atlas_1x", "atlas_2x", "atlas_3x", "atlas_4x", "menu_hand_1x", "menu_hand_2x", "menu_1x", "menu_2x" })
-		{
-			Texture2D page = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-			foreach (string name in names)
-			{
-				Sprite s = Sprite.Create(page, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f), 100f);
-				s.name = name;
-				Player.RegisterResource("Atlases/" + atlas + "/" + name, s);
-			}
+			Name(c == ' ' ? "_" : c.ToString().ToUpper());
 		}
 	}
 

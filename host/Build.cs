@@ -1,13 +1,9 @@
 // Small builders the host uses to make scene objects, prefabs and blank placeholder assets.
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
 internal static class Build
 {
-	// Every sprite name asked for while the assets are registered; the atlases hold them all.
-	public static readonly HashSet<string> Names = new HashSet<string>();
-
 	public static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0)
 	{
 		GameObject go = new GameObject(name);
@@ -30,7 +26,7 @@ internal static class Build
 	{
 		Sprite s = UnityEngine.Sprite.Create(new Texture2D(4, 4, TextureFormat.RGBA32, false), new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f), 100f);
 		s.name = name;
-		Names.Add(name);
+		Assets.Name(name);
 		return s;
 	}
 

@@ -23,8 +23,8 @@ internal static class Host
 		Chapters = ReadChapters(Build.Data("chapters.txt"));
 		Assets.Register();
 		Menus.Register();
-		//Puzzles.Register();
-		Assets.Atlases();
+		Puzzles.Register();
+		Assets.Composed();
 		Player.RegisterScene("Boot", BootScene);
 		Player.LoadScene("Boot");
 	}
@@ -57,8 +57,7 @@ internal static class Host
 
 		Camera cam = Camera();
 		cam.gameObject.AddComponent<MetaCam>();
-		GameObject splash = Build.Obj("splash", cam.transform, 0, 0);
-		splash.transform.localPosition = new Vector3(0, 0, 10);
+		GameObject splash = Build.Obj("splash");
 		Build.Sprite(splash, "splash").color = new Color(1, 1, 1, 0);
 		cam.gameObject.AddComponent<StartGame>().splashSprite = splash;
 	}

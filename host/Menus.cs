@@ -63,7 +63,7 @@ internal static class Menus
 	static void MainMenu(MainMenuControl m, string[] titles)
 	{
 		Transform t = m.transform;
-		m.title = Part(t, "title", 0, 3.6f).gameObject;
+		m.title = Part(t, "title", 0, 3f).gameObject;
 		m.infoButton = Anchored(Btn<Button>(t, "infoButton", "info"), 0, 0, 0.5f, 0.5f);
 		m.audioButton = Anchored(Btn<Button>(t, "audioButton", "audio"), 1, 0, -0.5f, 0.5f);
 		m.moonButton = Anchored(Btn<Button>(t, "moonButton", "moon"), 0.5f, 0, 0, -0.6f);
@@ -71,7 +71,7 @@ internal static class Menus
 		m.chapterButtons = new StateButton[9];
 		for (int i = 0; i < 9; i++)
 		{
-			m.chapterButtons[i] = StateBtn<ChapterButton>(t, "chapter" + (i + 1), (i % 3 - 1) * 1.8f, 1.6f - i / 3 * 1.8f, "chapter", i + 1, titles[i]);
+			m.chapterButtons[i] = StateBtn<ChapterButton>(t, "chapter" + (i + 1), (i % 3 - 1) * 1.8f, 1.4f - i / 3 * 1.7f, "chapter", i + 1, titles[i]);
 		}
 		Fill(m);
 	}
@@ -93,14 +93,14 @@ internal static class Menus
 	static void PuzzleList(PuzzleListMenuControl m)
 	{
 		Transform t = m.transform;
-		m.iconRenderer = Part(t, "icon", 0, 3.3f);
-		m.titleLabel = Build.Text(Build.Obj("title", t, 0, 3.3f), "");
+		m.iconRenderer = Part(t, "icon", 0, 2.9f);
+		m.titleLabel = Build.Text(Build.Obj("title", t, 0, 2.9f), "");
 		m.iconRenderer.color = m.titleLabel.color = new Color(1, 1, 1, 0.5f);
 		m.iconSprites = Enumerable.Range(1, 10).Select(i => Build.BlankSprite("chapter_icon" + i)).ToArray();
 		m.puzzleButtons = new StateButton[PuzzleListMenuControl.PuzzleCount];
 		for (int i = 0; i < m.puzzleButtons.Length; i++)
 		{
-			m.puzzleButtons[i] = StateBtn<PuzzleButton>(t, "puzzle" + (i + 1), -2.1f + i % 4 * 1.4f, 1.9f - i / 4 * 1.4f, "puzzle", i, (i + 1).ToString());
+			m.puzzleButtons[i] = StateBtn<PuzzleButton>(t, "puzzle" + (i + 1), -2.1f + i % 4 * 1.4f, 1.8f - i / 4 * 1.25f, "puzzle", i, (i + 1).ToString());
 		}
 	}
 
@@ -110,13 +110,13 @@ internal static class Menus
 		m.audioButton = Anchored(Btn<Button>(t, "audioButton", "audio"), 1, 1, -0.5f, -0.5f);
 		m.backButton = Anchored(Btn<Button>(t, "backButton", "back"), 0, 1, -0.5f, 0.5f);
 		m.audioDrawer = Drawer(t, 1);
-		m.glow = Part(t, "glow", 0, -3.2f).gameObject;
+		m.glow = Part(t, "glow", 0, -2.5f).gameObject;
 		m.glow.SetActive(false);
-		m.chapterButton = StateBtn<ChapterButton>(t, "chapter10", 0, -3.2f, "chapter", 10, "X");
+		m.chapterButton = StateBtn<ChapterButton>(t, "chapter10", 0, -2.5f, "chapter", 10, "X");
 		m.pearlsTransform = Build.Obj("pearls", t).transform;
 		for (int c = 1; c < Host.Chapters.Count - 1; c++)
 		{
-			Transform row = Build.Obj("chapter" + c, m.pearlsTransform, 0, 3.6f - c * 0.6f).transform;
+			Transform row = Build.Obj("chapter" + c, m.pearlsTransform, 0, 3.1f - c * 0.5f).transform;
 			int n = Mathf.Min(16, Host.Chapters[c].puzzleNames.Count);
 			for (int p = 0; p < n; p++)
 			{
@@ -211,11 +211,14 @@ internal static class Menus
 	// A chapter or puzzle button in its default (unsolved) look, with its state sprites, label, shadow and pearl.
 	static T StateBtn<T>(Transform parent, string name, float x, float y, string kind, int index, string label) where T : StateButton
 	{
-		T b = Btn<T>(parent, name, kind + "_unsolved", x, y, 1.1f);
+		T b = Btn<T>(parent, name, kind + "_unsolved", x, y, 1f);
 		b.itemIndex = index;
 		b.stateSprites = new[] { "locked", "unsolved", "solved", "mastered" }.Select(s => Build.BlankSprite(kind + "_" + s)).ToArray();
 		Fill(b);
 		b.label.text = label;
+		b.label.fontSize = 40;
+		b.label.characterSize = 0.1f;
+		b.label.gameObject.AddComponent<Label>();
 		b.pearlRenderer.gameObject.SetActive(false);
 		b.shadow.transform.localPosition = new Vector3(0, -0.1f, 0.1f);
 		b.shadow.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1, 0.32f);

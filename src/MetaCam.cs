@@ -37,7 +37,7 @@ public class MetaCam : MonoBehaviour {
 		if (handheld || (Screen.width == width && Screen.height == height)) {
 			return;
 		}
-		if (Orientation() != orientation && shouldRotate != null && !shouldRotate()) {
+		if (ScreenShape() != orientation && shouldRotate != null && !shouldRotate()) {
 			return;
 		}
 		Fit();
@@ -46,14 +46,14 @@ public class MetaCam : MonoBehaviour {
 		}
 	}
 
-	ScreenOrientation Orientation() {
+	ScreenOrientation ScreenShape() {
 		return Screen.height >= Screen.width ? ScreenOrientation.Portrait : ScreenOrientation.LandscapeLeft;
 	}
 
 	void Fit() {
 		width = Screen.width;
 		height = Screen.height;
-		orientation = Orientation();
+		orientation = ScreenShape();
 		Vector2 view = orientation == ScreenOrientation.Portrait ? ViewSize : new Vector2(ViewSize.y, ViewSize.x);
 		camera.orthographicSize = 0.5f * Mathf.Max(view.y, view.x * height / width);
 	}

@@ -36,6 +36,8 @@ namespace UnityEngine
         /// Forget every object, asset, scene builder, input, time and PlayerPrefs cache (tests call this between runs).
         public static void Reset()
         {
+            foreach (GameObject g in objects.ToArray())
+                if (!g.asset && g.transform.parent == null) Kill(g);
             objects.Clear(); behaviours.Clear(); routines.Clear(); doomed.Clear(); resources.Clear(); scenes.Clear(); input.Clear();
             nextLevel = null; now = 0; building = inside = 0; width = 768; height = 1024; handheld = false;
             Time.frameCount = 0; Time.fixedDeltaTime = 0.02f;
