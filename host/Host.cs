@@ -88,7 +88,7 @@ internal static class Host
 			case "tap": Drag(Target(a[1]), Target(a[1]), 0); break;
 			case "drag": Drag(Target(a[1]), Target(a[2]), a.Length > 3 ? Num(a[3]) : 0); break;
 			case "key": Player.Key(Enum.Parse<KeyCode>(a[1], true)); Player.Frame(); break;
-			case "screen": Player.SetScreen((int)Num(a[1]), (int)Num(a[2])); Player.Frame(); break;
+			case "screen": Screen((int)Num(a[1]), (int)Num(a[2])); break;
 			case "pause": Player.Pause(true); break;
 			case "resume": Player.Pause(false); break;
 			case "show": Show(); break;
@@ -102,12 +102,21 @@ internal static class Host
 		}
 	}
 
+	// A new screen size; a phone (MetaCam.handheld: portrait only) stays portrait, as the player holds it there.
+	static void Screen(int w, int h)
+	{
+		bool phone = MetaCam.instance != null && MetaCam.instance.handheld;
+		Player.SetScreen(phone ? Math.Min(w, h) : w, phone ? Math.Max(w, h) : h);
+		Player.Frame();
+	}
+
 	static float Num(string s)
 	{
 		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
 
-	// Press at a, move to b in steps of a few pixels a frame (or over the given seconds), release; a tap when a == b.
+	// Press at a, move to b in steps of a few pixels a frame (or over the given seconds), hold there half a second as
+	// a finger lingers (the dragged blocks follow with a lag), release; a tap when a == b.
 	static void Drag(Vector2 a, Vector2 b, float seconds)
 	{
 		int steps = seconds > 0 ? (int)Math.Ceiling(seconds / Player.FrameStep) : (int)Math.Ceiling((b - a).magnitude / 12f);
@@ -116,11 +125,9 @@ internal static class Host
 		{
 			Player.PointerMove(a + (b - a) * ((float)i / steps));
 		}
+		Player.Run((steps + 1) * Player.FrameStep + (a == b ? 0 : 0.5f));
 		Player.PointerUp(b);
-		for (int i = steps + 2; i > 0; i--)
-		{
-			Player.Frame();
-		}
+		Player.Frame();
 	}
 
 	// "x,y" in the world, or an active object's name ("name#2" for the second of that name), to screen pixels.

@@ -1365,8 +1365,8 @@ public class Block : MonoBehaviour {
       GetCanMove(hCell, vCell, out hCanMove, out vCanMove);
       Vector3 horEnd = pos + new Vector3(hNormV.x * Block.Size.x, 0f);
       Vector3 verEnd = pos + new Vector3(0f, vNormV.y * Block.Size.y);
-      float sqrMagH = hCanMove ? (goal - horEnd).sqrMagnitude : 1000f;
-      float sqrMagV = vCanMove ? (goal - verEnd).sqrMagnitude : 1000f;
+      float sqrMagH = hCanMove && diff.x != 0f ? (goal - horEnd).sqrMagnitude : 1000f;
+      float sqrMagV = vCanMove && diff.y != 0f ? (goal - verEnd).sqrMagnitude : 1000f;
       if (sqrMagH > 0f && sqrMagH < norSqrMag && sqrMagH <= sqrMagV) {
         SetStepNormal(hNormV, horEnd);
       } else if (sqrMagV > 0f && sqrMagV < norSqrMag && sqrMagV < sqrMagH) {

@@ -653,6 +653,7 @@ public class GameControl : MonoBehaviour
         bool change = false;
         bool unlock = true;
         foreach (Chapter ch in chapterList) {
+            unlock &= ch != chapterList[chapterList.Count - 1]; // the last (moon-pearl) chapter opens only with every pearl
             bool moonPearl = true;
             ProgressState bestState = ProgressState.Mastered;
             bool found = false;

@@ -71,7 +71,7 @@ public class InGameMessage : MonoBehaviour {
 	}
 	
 	private void OnResize () {
-		scaler.matchWidthOrHeight = MetaCam.instance.orientation == ScreenOrientation.LandscapeRight ? 1 : 0;
+		scaler.matchWidthOrHeight = MetaCam.instance.orientation == ScreenOrientation.LandscapeLeft ? 1 : 0;
 	}
 	
 	private IEnumerator FadeCoroutine () {

@@ -24,9 +24,10 @@ public class MetaCam : MonoBehaviour {
 
 	void Awake() {
 		instance = this;
-		handheld = SystemInfo.deviceType == DeviceType.Handheld;
 		int side = Mathf.Min(Screen.width, Screen.height);
-		// By the short screen side: hand menus on handhelds, 2x menus from 640 px, puzzle sprites 1x to 4x, one step per 350 px.
+		// A phone, kept in portrait: a handheld narrower than tablets (768 px up) or longer than their 16:10 at most.
+		handheld = SystemInfo.deviceType == DeviceType.Handheld && (side < 720 || Mathf.Max(Screen.width, Screen.height) > 1.65f * side);
+		// By the short screen side: hand menus on phones, 2x menus from 640 px, puzzle sprites 1x to 4x, one step per 350 px.
 		PreferredMenuResolution = side >= 640 ? (handheld ? MenuResolution.hand2x : MenuResolution.r2x) : (handheld ? MenuResolution.hand1x : MenuResolution.r1x);
 		PreferredPuzzleResolution = (SpriteResolution)Mathf.Clamp(Mathf.RoundToInt(side / 350f), 1, 4);
 		sprites = new Spritesheet(PreferredPuzzleResolution, PreferredMenuResolution);

@@ -1350,8 +1350,8 @@ public class PuzzleController : MonoBehaviour
             moveCount = undoState.moveCount;
 
             state = undoState.Clone();
-            // At zero moves the menu offers Reset instead of Undo.
-            menuBar.SetUndoState((moveCount == 0) ? UndoState.Reset : UndoState.Undo);
+            // One undo step is kept: after it the menu offers Reset, or nothing at zero moves.
+            menuBar.SetUndoState((moveCount == 0) ? UndoState.None : UndoState.Reset);
         }
     }
 

@@ -106,7 +106,7 @@ namespace UnityEngine
                     }
                 Call("FixedUpdate", true);
                 Resume(true);
-                Call("Update", true);
+                Call("Update", true, true);
                 Resume(false);
                 LeanTween.update();
                 Call("LateUpdate", true);
@@ -132,9 +132,12 @@ namespace UnityEngine
             finally { inside--; }
         }
 
-        static void Call(string message, bool needsStart)
+        // Update goes to the newest scripts first (so a child made after its parent handles a press before it), as in Unity.
+        static void Call(string message, bool needsStart, bool newestFirst = false)
         {
-            foreach (MonoBehaviour b in behaviours.ToArray())
+            MonoBehaviour[] all = behaviours.ToArray();
+            if (newestFirst) Array.Reverse(all);
+            foreach (MonoBehaviour b in all)
                 if (b.on && (b.started || !needsStart)) b.Send(message);
         }
 

@@ -24,6 +24,7 @@ sealed class TestGame : IDisposable
 	{
 		Lines.Clear();
 		Player.Output = Lines.Add;
+		Button.CurrentControl = null; // a new process: no menu holds the input from a run before
 		Host.Boot(Save, width, height, handheld);
 	}
 
