@@ -125,7 +125,7 @@ internal static class Host
 		{
 			Player.PointerMove(a + (b - a) * ((float)i / steps));
 		}
-		Player.Run((steps + 1) * Player.FrameStep + (a == b ? 0 : 0.5f));
+		Player.Run((steps + 1) * Player.FrameStep + (a == b || seconds > 0 ? 0 : 0.5f));
 		Player.PointerUp(b);
 		Player.Frame();
 	}

@@ -66,6 +66,7 @@ internal static class Menus
 		m.title = Part(t, "title", 0, 3f).gameObject;
 		m.infoButton = Anchored(Btn<Button>(t, "infoButton", "info"), 0, 0, 0.5f, 0.5f);
 		m.audioButton = Anchored(Btn<Button>(t, "audioButton", "audio"), 1, 0, -0.5f, 0.5f);
+		m.audioButton.showAlpha = 0.5f;
 		m.moonButton = Anchored(Btn<Button>(t, "moonButton", "moon"), 0.5f, 0, 0, -0.6f);
 		m.audioDrawer = Drawer(t, 0);
 		m.chapterButtons = new StateButton[9];

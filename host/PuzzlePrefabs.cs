@@ -159,6 +159,7 @@ internal static class PuzzlePrefabs
 		m.solvedPearlButton = Btn<MoonPearlButton>(m.solvedMenu, "solvedPearl", "pearl_button", -1.2f);
 		m.solvedResetButton = Btn<UndoButton>(m.solvedMenu, "solvedReset", "undo", 1.2f);
 		m.solvedNextButton = Btn<Button>(m.solvedMenu, "next", "next", 2.4f);
+		m.defaultResetButton.showAlpha = m.solvedResetButton.showAlpha = 0.5f; // nothing to undo yet: dimmed
 		m.solvedLabel = Build.Text(Build.Obj("solvedLabel", m.solvedMenu), "SOLVED");
 		m.masteredGlow = Part("masteredGlow", m.solvedMenu, "mastered_glow");
 		m.masteredGlow.SetActive(false);

@@ -242,7 +242,7 @@ public class Music : MonoBehaviour {
         // Rest!
         float restTimer = Random.Range(10f, 30f);
         while (restTimer > 0 && shouldRest) {
-          restTimer -= 5f;
+          restTimer -= 0.5f;
           yield return new WaitForSeconds(0.5f);
         }
       }

@@ -209,7 +209,7 @@ public class MenuTests : IDisposable
 		Assert.NotEqual("", Drawn("musicCheck"));
 		g.Do("tap 3,2.5", "wait 1");
 		Assert.Equal("", Drawn("musicCheck"));
-		Assert.NotEqual("", Drawn("audioButton"));
+		Assert.EndsWith("audio 0.50", Drawn("audioButton"));
 		g.Boot();
 		g.Do("wait 5");
 		Assert.Equal(0, AudioListener.volume);
@@ -224,19 +224,20 @@ public class MenuTests : IDisposable
 	{
 		string[] chapter1 = { "Meditate Away", "Ambient Tree", "You Might Arrive", "An Epoch of Trifle" };
 		InMenu();
-		g.Do("wait 30");
+		g.Do("wait 60");
 		Assert.True(g.Saw("sound Selected Puzzle") && g.Saw("sound Unselected Puzzle"));
 		Leave(1, "1-1");
-		int silent = 0;
-		for (int s = 0; s < 150; s++)
+		string playing = "";
+		for (int s = 0; s < 300; s++)
 		{
 			g.Do("wait 1");
-			silent += s > 4 && !Music.instance.audio.isPlaying ? 1 : 0;
+			playing += Music.instance.audio.isPlaying ? "+" : "-";
 		}
+		// Chapter 1's four tracks, none again within three others, a rest of 10 to 30 s between (the playlist looks every 5 s).
 		string[] tracks = g.Lines.Where(l => l.StartsWith("sound ")).Select(l => l.Substring(6)).ToArray();
 		Assert.True(tracks.Length >= 6 && tracks.All(chapter1.Contains), string.Join(", ", tracks));
 		Assert.All(Enumerable.Range(1, tracks.Length - 1), i => Assert.DoesNotContain(tracks[i], tracks.Skip(i - 3).Take(Math.Min(i, 3))));
-		Assert.InRange(silent, 5, 60);
+		Assert.All(playing.Trim('-').Split('+', StringSplitOptions.RemoveEmptyEntries), rest => Assert.InRange(rest.Length, 10, 36));
 		g.Do("pause");
 		Assert.Equal(0, Music.instance.audio.volume);
 		g.Do("resume", "wait 1");

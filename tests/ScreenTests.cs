@@ -32,7 +32,7 @@ public class ScreenTests
 	public void FirstPuzzleTurnedToLandscapePlaysOn()
 	{
 		using TestGame g = new TestGame();
-		g.Do("wait 7", "screen 1024 768");
+		g.Do("wait 8", "screen 1024 768");
 		Assert.Equal(1, Object.FindObjectOfType<InGameMessage>().scaler.matchWidthOrHeight);
 		g.Do("wait 6");
 		List<string> show = g.Show();
@@ -68,7 +68,7 @@ public class ScreenTests
 		NoException(g);
 	}
 
-	// A phone (a handheld longer than 16:10) stays portrait when turned.
+	// A phone (a handheld under 720 px across or longer than 16:10) stays portrait when turned.
 	[Fact]
 	public void PhoneStaysPortrait()
 	{
