@@ -64,4 +64,13 @@ internal static class Build
 	{
 		return Player.MakeAsset(root);
 	}
+
+	// Keeps a component's object at a point of the screen (anchor 0..1, offset in world units), as the menus' anchors do.
+	public static T Anchor<T>(T c, float ax, float ay, float ox, float oy) where T : Component
+	{
+		ScreenAnchor a = c.gameObject.AddComponent<ScreenAnchor>();
+		a.anchor = new Vector2(ax, ay);
+		a.offset = new Vector2(ox, oy);
+		return c;
+	}
 }

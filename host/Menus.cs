@@ -64,10 +64,10 @@ internal static class Menus
 	{
 		Transform t = m.transform;
 		m.title = Part(t, "title", 0, 3f).gameObject;
-		m.infoButton = Anchored(Btn<Button>(t, "infoButton", "info"), 0, 0, 0.5f, 0.5f);
-		m.audioButton = Anchored(Btn<Button>(t, "audioButton", "audio"), 1, 0, -0.5f, 0.5f);
+		m.infoButton = Build.Anchor(Btn<Button>(t, "infoButton", "info"), 0, 0, 0.5f, 0.5f);
+		m.audioButton = Build.Anchor(Btn<Button>(t, "audioButton", "audio"), 1, 0, -0.5f, 0.5f);
 		m.audioButton.showAlpha = 0.5f;
-		m.moonButton = Anchored(Btn<Button>(t, "moonButton", "moon"), 0.5f, 0, 0, -0.6f);
+		m.moonButton = Build.Anchor(Btn<Button>(t, "moonButton", "moon"), 0.5f, 0, 0, -0.6f);
 		m.audioDrawer = Drawer(t, 0);
 		m.chapterButtons = new StateButton[9];
 		for (int i = 0; i < 9; i++)
@@ -80,14 +80,14 @@ internal static class Menus
 	static void ChapterMenu(ChapterMenuControl m)
 	{
 		Transform t = m.transform;
-		m.backButton = Anchored(Btn<Button>(t, "backButton", "back"), 0, 1, 0.5f, -0.5f);
-		m.audioButton = Anchored(Btn<Button>(t, "audioButton", "audio"), 1, 1, -0.5f, -0.5f);
-		m.moonButton = Anchored(Btn<Button>(t, "moonButton", "moon"), 0.5f, 0, 0, -0.6f);
+		m.backButton = Build.Anchor(Btn<Button>(t, "backButton", "back"), 0, 1, 0.5f, -0.5f);
+		m.audioButton = Build.Anchor(Btn<Button>(t, "audioButton", "audio"), 1, 1, -0.5f, -0.5f);
+		m.moonButton = Build.Anchor(Btn<Button>(t, "moonButton", "moon"), 0.5f, 0, 0, -0.6f);
 		m.audioDrawer = Drawer(t, 1);
 		PageControl pc = m.pageControl = Build.Obj("pageControl", t).AddComponent<PageControl>();
 		Build.Box(pc.gameObject, 7.68f, 8.9f);
 		pc.pageTransform = Build.Obj("pages", t).transform;
-		pc.indicator = Anchored(Build.Obj("indicator", t).AddComponent<PageIndicator>(), 0.5f, 0, 0, 1.4f);
+		pc.indicator = Build.Anchor(Build.Obj("indicator", t).AddComponent<PageIndicator>(), 0.5f, 0, 0, 1.4f);
 		Part(pc.indicator.transform, "page", 0, 0);
 	}
 
@@ -108,8 +108,8 @@ internal static class Menus
 	static void MoonMenu(MoonPearlMenuControl m)
 	{
 		Transform t = m.transform;
-		m.audioButton = Anchored(Btn<Button>(t, "audioButton", "audio"), 1, 1, -0.5f, -0.5f);
-		m.backButton = Anchored(Btn<Button>(t, "backButton", "back"), 0, 1, -0.5f, 0.5f);
+		m.audioButton = Build.Anchor(Btn<Button>(t, "audioButton", "audio"), 1, 1, -0.5f, -0.5f);
+		m.backButton = Build.Anchor(Btn<Button>(t, "backButton", "back"), 0, 1, -0.5f, 0.5f);
 		m.audioDrawer = Drawer(t, 1);
 		m.glow = Part(t, "glow", 0, -2.5f).gameObject;
 		m.glow.SetActive(false);
@@ -182,7 +182,7 @@ internal static class Menus
 	{
 		GameObject go = Build.Obj("audioDrawer", parent);
 		Build.Sprite(go, "drawer");
-		AudioDrawer d = Anchored(go.AddComponent<AudioDrawer>(), 1, anchorY, 1.6f, anchorY == 0 ? 0.5f : -0.5f);
+		AudioDrawer d = Build.Anchor(go.AddComponent<AudioDrawer>(), 1, anchorY, 1.6f, anchorY == 0 ? 0.5f : -0.5f);
 		d.soundCheck = Check(go.transform, "soundCheck", -1f);
 		d.musicCheck = Check(go.transform, "musicCheck", 0.4f);
 		d.soundIconRenderer = Part(go.transform, "soundIcon", -0.5f, 0);
@@ -229,14 +229,6 @@ internal static class Menus
 			b.spriteRenderer.color = Block.ColorForId(b.colorId);
 		}
 		return b;
-	}
-
-	static T Anchored<T>(T c, float ax, float ay, float ox, float oy) where T : Component
-	{
-		ScreenAnchor a = c.gameObject.AddComponent<ScreenAnchor>();
-		a.anchor = new Vector2(ax, ay);
-		a.offset = new Vector2(ox, oy);
-		return c;
 	}
 
 	static SpriteRenderer Part(Transform parent, string name, float x, float y)

@@ -112,13 +112,6 @@ internal static class PuzzlePrefabs
 		return go;
 	}
 
-	public static void Anchor(GameObject go, float ax, float ay, float ox, float oy)
-	{
-		ScreenAnchor a = go.AddComponent<ScreenAnchor>();
-		a.anchor = new Vector2(ax, ay);
-		a.offset = new Vector2(ox, oy);
-	}
-
 	static BlockLink[] Links(params string[] names)
 	{
 		return names.Select(n => { BlockLink l = Part(n, null, n).AddComponent<BlockLink>(); Player.RegisterResource(n, l.gameObject); return l; }).ToArray();
@@ -146,7 +139,7 @@ internal static class PuzzlePrefabs
 	static MenuBar Bar(string name, ResetWindow reset)
 	{
 		MenuBar m = Build.Obj(name).AddComponent<MenuBar>();
-		Anchor(m.gameObject, 0.5f, 1, 0, -0.45f);
+		Build.Anchor(m, 0.5f, 1, 0, -0.45f);
 		m.defaultMenu = Build.Obj("defaultMenu", m.transform).transform;
 		m.defaultTintBar = Part("tintBar", m.defaultMenu, "tint_bar").GetComponent<SpriteRenderer>();
 		m.defaultBackButton = Btn<Button>(m.defaultMenu, "back", "back", -2.4f);
