@@ -56,6 +56,7 @@ public class StickyGoo : MonoBehaviour {
 					holdingBlock.goos.Remove(goalGoo);
 				}
 				Break();
+				AudioSource.PlayClipAtPoint(PuzzleController.instance.stickyBreakSound, Vector3.zero);
 				yield break;
 			}
 			yield return null;

@@ -98,7 +98,7 @@ public class BlockTests
 		Assert.Contains(g.Show(), l => l.StartsWith("goo ") && l.Contains("_sticky"));
 		g.Do("drag X 2.52,3.8", "wait 2");
 		Assert.Equal((new Cell(3, 5), new Cell(2, 5)), (At("X"), At("K")));
-		g.Do("drag X 2.52,7", "wait 2");
+		Assert.Contains("sound stickyBreakSound", Run(g, "drag X 2.52,7", "wait 2"));
 		Assert.Equal((new Cell(3, 8), new Cell(2, 7)), (At("X"), At("K")));
 		Assert.DoesNotContain(g.Show(), l => l.StartsWith("goo ") || l.StartsWith("stretch "));
 		Clean(g);
