@@ -199,7 +199,7 @@ internal static class Menus
 		return c;
 	}
 
-	static T Btn<T>(Transform parent, string name, string sprite, float x = 0, float y = 0, float size = 0.8f) where T : Button
+	internal static T Btn<T>(Transform parent, string name, string sprite, float x = 0, float y = 0, float size = 0.8f) where T : Button
 	{
 		GameObject go = Build.Obj(name, parent, x, y);
 		T b = go.AddComponent<T>();

@@ -124,16 +124,6 @@ internal static class PuzzlePrefabs
 		return Build.Prefab(source.gameObject.AddComponent<Ditty>());
 	}
 
-	static T Btn<T>(Transform parent, string name, string sprite, float x, float y = 0) where T : Button
-	{
-		GameObject go = Part(name, parent, sprite, x, y);
-		Build.Box(go, 0.8f, 0.8f);
-		T b = go.AddComponent<T>();
-		b.spriteRenderer = go.GetComponent<SpriteRenderer>();
-		b.sound = Clip("click", 0.2f);
-		return b;
-	}
-
 	// The bar along the screen's top: back, pearl, reset (undo) and audio buttons; on a solve it turns over to the
 	// solved menu: back, pearl, "SOLVED" (or "ILLUMINATION" with its glow), reset and next.
 	static MenuBar Bar(string name, ResetWindow reset)
@@ -142,16 +132,16 @@ internal static class PuzzlePrefabs
 		Build.Anchor(m, 0.5f, 1, 0, -0.45f);
 		m.defaultMenu = Build.Obj("defaultMenu", m.transform).transform;
 		m.defaultTintBar = Part("tintBar", m.defaultMenu, "tint_bar").GetComponent<SpriteRenderer>();
-		m.defaultBackButton = Btn<Button>(m.defaultMenu, "back", "back", -2.4f);
-		m.defaultPearlButton = Btn<MoonPearlButton>(m.defaultMenu, "pearlButton", "pearl_button", -1.2f);
-		m.defaultResetButton = Btn<UndoButton>(m.defaultMenu, "reset", "undo", 1.2f);
-		m.defaultAudioButton = Btn<Button>(m.defaultMenu, "audio", "audio", 2.4f);
+		m.defaultBackButton = Menus.Btn<Button>(m.defaultMenu, "back", "back", -2.4f);
+		m.defaultPearlButton = Menus.Btn<MoonPearlButton>(m.defaultMenu, "pearlButton", "pearl_button", -1.2f);
+		m.defaultResetButton = Menus.Btn<UndoButton>(m.defaultMenu, "reset", "undo", 1.2f);
+		m.defaultAudioButton = Menus.Btn<Button>(m.defaultMenu, "audio", "audio", 2.4f);
 		m.solvedMenu = Build.Obj("solvedMenu", m.transform).transform;
 		m.solvedTintBar = Part("solvedTintBar", m.solvedMenu, "tint_bar").GetComponent<SpriteRenderer>();
-		m.solvedBackButton = Btn<Button>(m.solvedMenu, "solvedBack", "back", -2.4f);
-		m.solvedPearlButton = Btn<MoonPearlButton>(m.solvedMenu, "solvedPearl", "pearl_button", -1.2f);
-		m.solvedResetButton = Btn<UndoButton>(m.solvedMenu, "solvedReset", "undo", 1.2f);
-		m.solvedNextButton = Btn<Button>(m.solvedMenu, "next", "next", 2.4f);
+		m.solvedBackButton = Menus.Btn<Button>(m.solvedMenu, "solvedBack", "back", -2.4f);
+		m.solvedPearlButton = Menus.Btn<MoonPearlButton>(m.solvedMenu, "solvedPearl", "pearl_button", -1.2f);
+		m.solvedResetButton = Menus.Btn<UndoButton>(m.solvedMenu, "solvedReset", "undo", 1.2f);
+		m.solvedNextButton = Menus.Btn<Button>(m.solvedMenu, "next", "next", 2.4f);
 		m.defaultResetButton.showAlpha = m.solvedResetButton.showAlpha = 0.5f; // nothing to undo yet: dimmed
 		m.solvedLabel = Build.Text(Build.Obj("solvedLabel", m.solvedMenu), "SOLVED");
 		m.masteredGlow = Part("masteredGlow", m.solvedMenu, "mastered_glow");
@@ -177,8 +167,8 @@ internal static class PuzzlePrefabs
 		w.windowRenderer = window.GetComponent<SpriteRenderer>();
 		w.iconRenderer = Part("resetIcon", w.transform, "reset_icon", 0, 0.5f).GetComponent<SpriteRenderer>();
 		w.iconTrans = w.iconRenderer.transform;
-		w.cancelButton = Btn<Button>(w.transform, "cancel", "cancel", -1f, -0.8f);
-		w.resetButton = Btn<Button>(w.transform, "resetPuzzle", "reset_puzzle", 1f, -0.8f);
+		w.cancelButton = Menus.Btn<Button>(w.transform, "cancel", "cancel", -1f, -0.8f);
+		w.resetButton = Menus.Btn<Button>(w.transform, "resetPuzzle", "reset_puzzle", 1f, -0.8f);
 		return Build.Prefab(w);
 	}
 
