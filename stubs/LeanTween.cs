@@ -130,11 +130,14 @@ public class LeanTween
         return r => t.position = Lerp(from, to, r);
     });
 
-    public static LTDescr moveY(GameObject go, float to, float time) => Add(go, time, () =>
+    // One component (i: 0 x, 1 y) of a transform's vector, from its value when the tween starts to `to`.
+    static LTDescr Axis(GameObject go, Func<Transform, Vector3> get, Action<Transform, Vector3> set, int i, float to, float time) => Add(go, time, () =>
     {
-        Transform t = go.transform; float from = t.position.y;
-        return r => { Vector3 p = t.position; p.y = from + (to - from) * r; t.position = p; };
+        Transform t = go.transform; float from = get(t)[i];
+        return r => { Vector3 v = get(t); v[i] = from + (to - from) * r; set(t, v); };
     });
+
+    public static LTDescr moveY(GameObject go, float to, float time) => Axis(go, t => t.position, (t, v) => t.position = v, 1, to, time);
 
     public static LTDescr moveLocal(GameObject go, Vector3 to, float time) => Add(go, time, () =>
     {
@@ -142,17 +145,8 @@ public class LeanTween
         return r => t.localPosition = Lerp(from, to, r);
     });
 
-    public static LTDescr moveLocalX(GameObject go, float to, float time) => Add(go, time, () =>
-    {
-        Transform t = go.transform; float from = t.localPosition.x;
-        return r => { Vector3 p = t.localPosition; p.x = from + (to - from) * r; t.localPosition = p; };
-    });
-
-    public static LTDescr moveLocalY(GameObject go, float to, float time) => Add(go, time, () =>
-    {
-        Transform t = go.transform; float from = t.localPosition.y;
-        return r => { Vector3 p = t.localPosition; p.y = from + (to - from) * r; t.localPosition = p; };
-    });
+    public static LTDescr moveLocalX(GameObject go, float to, float time) => Axis(go, t => t.localPosition, (t, v) => t.localPosition = v, 0, to, time);
+    public static LTDescr moveLocalY(GameObject go, float to, float time) => Axis(go, t => t.localPosition, (t, v) => t.localPosition = v, 1, to, time);
 
     public static LTDescr scale(GameObject go, Vector3 to, float time) => Add(go, time, () =>
     {
@@ -160,17 +154,8 @@ public class LeanTween
         return r => t.localScale = Lerp(from, to, r);
     });
 
-    public static LTDescr scaleX(GameObject go, float to, float time) => Add(go, time, () =>
-    {
-        Transform t = go.transform; float from = t.localScale.x;
-        return r => { Vector3 s = t.localScale; s.x = from + (to - from) * r; t.localScale = s; };
-    });
-
-    public static LTDescr scaleY(GameObject go, float to, float time) => Add(go, time, () =>
-    {
-        Transform t = go.transform; float from = t.localScale.y;
-        return r => { Vector3 s = t.localScale; s.y = from + (to - from) * r; t.localScale = s; };
-    });
+    public static LTDescr scaleX(GameObject go, float to, float time) => Axis(go, t => t.localScale, (t, v) => t.localScale = v, 0, to, time);
+    public static LTDescr scaleY(GameObject go, float to, float time) => Axis(go, t => t.localScale, (t, v) => t.localScale = v, 1, to, time);
 
     // Turns the world x angle the short way round, keeping y and z.
     public static LTDescr rotateX(GameObject go, float to, float time) => Add(go, time, () =>
