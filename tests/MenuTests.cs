@@ -44,6 +44,19 @@ public class MenuTests : IDisposable
 		}
 	}
 
+	// Opens each puzzle as its button does and taps its moon pearl, past the chapter's opening message.
+	void FindPearls(params string[] puzzles)
+	{
+		foreach (string p in puzzles)
+		{
+			GameControl.instance.currentChapterIndex = int.Parse(p.Split('-')[0]);
+			GameControl.instance.currentPuzzleName = p;
+			Application.LoadLevel(p);
+			g.Do("wait 8", "tap message", "wait 1", "tap moonPearl", "wait 1");
+			Assert.True(GameControl.instance.GetPuzzleMoonPearl(p), p);
+		}
+	}
+
 	// The player leaves in a chapter's menu (-1: the main menu) or in a puzzle; the game saves; they come back later.
 	void Leave(int chapter, string puzzle = null)
 	{
@@ -162,15 +175,18 @@ public class MenuTests : IDisposable
 	[Fact]
 	public void MoonPearlMenuShowsFoundPearlsAndEveryPearlUnlocksChapterTen()
 	{
-		Done("0-1", "0-2", "1-1*", "1-2*", "2-1*", "3-1*", "4-1*", "5-1*", "6-1*", "7-1*", "8-1*");
+		Done("0-1", "0-2");
+		FindPearls("1-1", "1-2", "2-1", "3-1", "4-1", "5-1", "6-1", "7-1", "8-1");
 		Leave(-1);
-		g.Do("wait 12", "tap moonButton", "wait 4");
+		g.Do("wait 12");
+		Assert.StartsWith("pearlRenderer (-1.80, 1.40)", Drawn("pearlRenderer"));
+		g.Do("tap moonButton", "wait 4");
 		Assert.Equal("pearl8.1 (0.00, -0.90) pearl 1.00", Drawn("pearl8.1"));
 		Assert.Equal("pearl9.1 (0.00, -1.40) pearl 1.00 #000000", Drawn("pearl9.1"));
 		Assert.Contains("chapter_locked", Drawn("chapter10"));
 		g.Do("tap backButton", "wait 3");
 		Assert.Contains("chapter_unsolved", Drawn("chapter9"));
-		Done("9-1*");
+		FindPearls("9-1");
 		Leave(-1);
 		g.Do("wait 12", "tap moonButton", "wait 8");
 		Assert.True(g.Saw("sound unlock_ditty") && g.Saw("sound unlockSound"));
