@@ -62,6 +62,11 @@ internal static class Assets
 		{
 			Name("dv" + Bits(i, 9));
 		}
+		// A turned wall's neighbour code (WallGrid.SetOrientation): any of the eight cells may be open.
+		for (int i = 0; i < 256; i++)
+		{
+			Name(Bits(i, 8));
+		}
 		for (int i = 0; i < 4; i++)
 		{
 			Name("sh" + Bits(i, 2));

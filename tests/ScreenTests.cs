@@ -47,6 +47,20 @@ public class ScreenTests
 		NoException(g);
 	}
 
+	// 1-2 opened in landscape, where its turned walls take sprites no portrait scene used: A (top-left) goes round the
+	// walls to B, and turned back to portrait the blocks keep their cells.
+	[Fact]
+	public void PuzzleOpenedInLandscapeSolvesAndTurnsBack()
+	{
+		using TestGame g = Puzzle("1-2", 1024, 768);
+		g.Do("drag A 6.12,1.08", "wait 1", "drag A 3.96,1.08", "wait 1", "drag A 3.96,3.96", "wait 3");
+		Assert.Contains(g.Show(), l => l.StartsWith("solvedLabel (") && l.EndsWith("\"SOLVED\" 1.00"));
+		g.Do("screen 768 1024", "wait 1");
+		Assert.StartsWith("A (1.44, 3.50)", Line(g, "A"));
+		Assert.StartsWith("B (0.72, 3.50)", Line(g, "B"));
+		NoException(g);
+	}
+
 	// 1-1: a turn asked for while B is held waits (a desktop in the board, a tablet in MetaCam) until B lands, then
 	// the board turns with B on its new cell.
 	[Theory]
