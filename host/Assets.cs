@@ -14,7 +14,7 @@ internal static class Assets
 	public static void Register()
 	{
 		names.Clear();
-		pages = atlases.Select(a => new Texture2D(4, 4, TextureFormat.RGBA32, false)).ToArray();
+		pages = atlases.Select(a => new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = a }).ToArray();
 		foreach (string field in new[] { "menuTracks", "puzzleTracks" })
 		{
 			foreach (string track in (string[])typeof(Music).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))

@@ -41,6 +41,7 @@ internal static class Build
 	{
 		TextMesh tm = go.AddComponent<TextMesh>();
 		tm.text = text;
+		tm.fontSize = 40; // the placeholder font's size
 		return tm;
 	}
 

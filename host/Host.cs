@@ -130,7 +130,7 @@ internal static class Host
 		Player.Frame();
 	}
 
-	// "x,y" in the world, or an active object's name ("name#2" for the second of that name), to screen pixels.
+	// "x,y" in the world, or an active object's name in a camera's view ("name#2" for the second of those), to screen pixels.
 	static Vector2 Target(string t)
 	{
 		Vector3 world;
@@ -143,7 +143,7 @@ internal static class Host
 		{
 			string[] n = t.Split('#');
 			int nth = n.Length > 1 ? int.Parse(n[1]) : 1;
-			GameObject go = Player.SceneObjects.Where(g => g.name == n[0]).Skip(nth - 1).FirstOrDefault();
+			GameObject go = Player.SceneObjects.Where(g => g.name == n[0] && Seen(g.transform.position)).Skip(nth - 1).FirstOrDefault();
 			if (go == null)
 			{
 				throw new ArgumentException("no object " + t);
@@ -158,11 +158,11 @@ internal static class Host
 	}
 
 	// Each camera's background, then one line for each active object in a camera's view that would be drawn:
-	// name, world position, sprite or text, alpha, and its colour where that is not white.
+	// name, world position, sprite ("atlas/name" where it comes from an atlas) or text and its font size, alpha, and
+	// its colour where that is not white; then each playing audio source, its clip and volume.
 	static void Show()
 	{
-		Camera[] cams = UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-		foreach (Camera c in cams)
+		foreach (Camera c in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled))
 		{
 			Player.Write(c.name + " background " + Hex(c.backgroundColor));
 		}
@@ -173,12 +173,12 @@ internal static class Host
 			Color color = Color.white;
 			if (g.GetComponent<SpriteRenderer>() is SpriteRenderer sr && sr.enabled && sr.sprite != null)
 			{
-				what = sr.sprite.name;
+				what = (sr.sprite.texture.name == null ? "" : sr.sprite.texture.name + "/") + sr.sprite.name;
 				color = sr.color;
 			}
 			else if (g.GetComponent<TextMesh>() is TextMesh tm && tm.text != "")
 			{
-				what = "\"" + tm.text + "\"";
+				what = "\"" + tm.text + "\" size " + tm.fontSize;
 				color = tm.color;
 			}
 			else if (g.GetComponent<Graphic>() is Graphic ui && ui.enabled)
@@ -190,15 +190,24 @@ internal static class Host
 					color.a *= t.GetComponent<CanvasGroup>()?.alpha ?? 1;
 				}
 			}
-			if (what != null && cams.Any(c => In(c, p)))
+			if (what != null && Seen(p))
 			{
 				string tint = color.r == 1 && color.g == 1 && color.b == 1 ? "" : " " + Hex(color);
 				Player.Write(string.Format(CultureInfo.InvariantCulture, "{0} ({1:F2}, {2:F2}) {3} {4:F2}{5}", g.name, p.x, p.y, what, color.a, tint));
 			}
 		}
+		foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying))
+		{
+			Player.Write(string.Format(CultureInfo.InvariantCulture, "{0} plays \"{1}\" volume {2:F2}", a.name, a.clip.name, a.volume));
+		}
 	}
 
-	// Within the camera's view, or half a unit beyond its edges.
+	// Within an enabled camera's view, or half a unit beyond its edges.
+	static bool Seen(Vector3 p)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Camera>().Any(c => c.enabled && In(c, p));
+	}
+
 	static bool In(Camera c, Vector3 p)
 	{
 		Vector3 a = c.ScreenToWorldPoint(Vector3.zero), b = c.ScreenToWorldPoint(new Vector3(c.pixelWidth, c.pixelHeight));

@@ -217,7 +217,6 @@ internal static class Menus
 		b.stateSprites = new[] { "locked", "unsolved", "solved", "mastered" }.Select(s => Build.BlankSprite(kind + "_" + s)).ToArray();
 		Fill(b);
 		b.label.text = label;
-		b.label.fontSize = 40;
 		b.label.characterSize = 0.1f;
 		b.label.gameObject.AddComponent<Label>();
 		b.pearlRenderer.gameObject.SetActive(false);

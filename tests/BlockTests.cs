@@ -45,13 +45,13 @@ public class BlockTests
 		using TestGame g = Puzzle("2-1");
 		Assert.Contains("sound lockWarnSound", Run(g, "tap L"));
 		Assert.Equal(new Cell(2, 7), At("L"));
-		Assert.Contains(g.Show(), l => l.StartsWith("lock_bolt (1.80, 5.41) lock_bolt 1.00"));
+		Assert.Contains(g.Show(), l => l.StartsWith("lock_bolt (1.80, 5.41) atlas_2x/lock_bolt 1.00"));
 		Assert.Contains(Run(g, "drag X 2.52,5.25", "wait 2"), l => l.StartsWith("sound dropSounds"));
 		Assert.Equal(new Cell(3, 7), At("X"));
 		Assert.DoesNotContain(g.Show(), l => l.Contains("_hori") || l.Contains("_vert"));
 		Assert.Contains("sound colorSound", Run(g, "drag M 1.8,4.55", "wait 3"));
 		List<string> shown = g.Show();
-		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" 1.00", shown);
+		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" size 40 1.00", shown);
 		Assert.DoesNotContain(shown, l => l.Contains("ILLUMINATION"));
 		Clean(g);
 	}
@@ -67,7 +67,7 @@ public class BlockTests
 		Assert.Contains("sound entangled", lines);
 		Assert.Equal(2, lines.Count(l => l == "sound colorSound"));
 		Assert.Equal((new Cell(3, 8), new Cell(3, 5)), (At("A"), At("B")));
-		Assert.Contains(g.Show(), l => l.StartsWith("entangle (2.52, 4.01) entangle 0.60"));
+		Assert.Contains(g.Show(), l => l.StartsWith("entangle (2.52, 4.01) atlas_2x/entangle 0.60"));
 		Assert.True("ABCD".All(n => Named(n.ToString()).isLinked));
 		Clean(g);
 	}
@@ -79,7 +79,7 @@ public class BlockTests
 		using TestGame g = Puzzle("4-1");
 		Assert.Contains("sound sleepWarnSound", Run(g, "drag S 3,3"));
 		Assert.Equal(new Cell(2, 7), At("S"));
-		Assert.Contains(g.Show(), l => l.StartsWith("sleep (1.44, 4.90) sle11111111"));
+		Assert.Contains(g.Show(), l => l.StartsWith("sleep (1.44, 4.90) atlas_2x/sle11111111"));
 		List<string> lines = Run(g, "drag R 1.8,4.9", "wait 2");
 		Assert.Equal(new Cell(2, 6), At("R"));
 		Assert.Equal(new[] { "sound awakeSound", "sound colorSound" }, lines.Where(l => l == "sound awakeSound" || l == "sound colorSound"));
@@ -110,13 +110,13 @@ public class BlockTests
 	{
 		using TestGame g = Puzzle("7-1");
 		Assert.True(Named("A").isSleeping);
-		Assert.Contains("hypno_wave(Clone) (2.52, 5.41) hypno_wave 1.00", g.Show());
+		Assert.Contains("hypno_wave(Clone) (2.52, 5.41) atlas_2x/hypno_wave 1.00", g.Show());
 		Assert.Contains("sound tranceSound", Run(g, "drag B 1.08,5.25", "wait 3"));
 		Assert.True(Named("A").isHypnoed && !Named("A").isSleeping && !Named("A").isLinked);
 		List<string> lines = Run(g, "drag H 3.24,3.5", "wait 3");
 		Assert.Equal(new[] { "sound awakeSound", "sound colorSound" }, lines.Where(l => l == "sound awakeSound" || l == "sound colorSound"));
 		Assert.True(!Named("A").isHypnoed && Named("A").isLinked && Named("B").isLinked);
-		Assert.Contains(g.Show(), l => l.StartsWith("hypno_wave(Clone) (3.24, 3.31) hypno_wave 1.00"));
+		Assert.Contains(g.Show(), l => l.StartsWith("hypno_wave(Clone) (3.24, 3.31) atlas_2x/hypno_wave 1.00"));
 		Clean(g);
 	}
 
@@ -150,7 +150,7 @@ public class BlockTests
 		Assert.Equal(2, Run(g, "drag C 2.52,4.55", "wait 2").Count(l => l == "sound trainSound"));
 		Assert.Equal((new Cell(3, 8), new Cell(3, 7), new Cell(3, 6)), (At("A"), At("B"), At("C")));
 		List<string> shown = g.Show();
-		Assert.Contains("joint (2.52, 5.76) train_joint 1.00", shown);
+		Assert.Contains("joint (2.52, 5.76) atlas_2x/train_joint 1.00", shown);
 		Assert.Contains(shown, l => l.StartsWith("train_hori(Clone) (2.52, 5.77)"));
 		TrainJoint joint = Object.FindObjectsOfType<TrainJoint>().First();
 		Assert.True(joint.transform.position.z < Mathf.Min(joint.a.spriteTransform.position.z, joint.b.spriteTransform.position.z));

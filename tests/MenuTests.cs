@@ -85,7 +85,14 @@ public class MenuTests : IDisposable
 		}
 	}
 
+	// The music's volume as `show` lists it.
+	float Volume()
+	{
+		return float.Parse(g.Show().Single(l => l.StartsWith("GameControl plays ")).Split(' ')[^1], CultureInfo.InvariantCulture);
+	}
+
 	// The `show` line of the first drawn object of that name, or "".
+
 	string Drawn(string name)
 	{
 		return g.Show().FirstOrDefault(l => l.StartsWith(name + " (")) ?? "";
@@ -97,7 +104,7 @@ public class MenuTests : IDisposable
 		Done("0-1", "0-2");
 		Leave(-1);
 		g.Do("wait 1.5");
-		Assert.Equal("splash (0.00, 0.00) splash 1.00", Drawn("splash"));
+		Assert.Equal("splash (0.00, 0.00) menu_2x/splash 1.00", Drawn("splash"));
 		g.Do("wait 2.5");
 		Assert.True(g.Saw("scene Menu"));
 		Leave(1, "1-1");
@@ -115,7 +122,7 @@ public class MenuTests : IDisposable
 		Assert.StartsWith("title (0.00, 0.00)", Drawn("title"));
 		g.Do("wait 7");
 		Assert.True(g.Saw("sound unlockSound"));
-		Assert.Equal("title (0.00, 3.00) title 1.00", Drawn("title"));
+		Assert.Equal("title (0.00, 3.00) menu_2x/title 1.00", Drawn("title"));
 		Assert.Contains("chapter_unsolved", Drawn("chapter1"));
 		Done("1-1*", "1-2*", "1-1", "1-2");
 		Leave(-1);
@@ -139,14 +146,14 @@ public class MenuTests : IDisposable
 		Done("0-1", "0-2", "1-1", "1-2");
 		Leave(2);
 		g.Do("wait 5", "drag 1,0 1.6,0 1", "wait 1");
-		Assert.StartsWith("icon (0.00, 2.90) chapter_icon2", Drawn("icon"));
-		Assert.Equal(new[] { "page 0.50", "page 1.00" }, g.Show().Where(l => l.StartsWith("page")).Select(l => l.Split(") ")[^1]));
+		Assert.StartsWith("icon (0.00, 2.90) menu_2x/chapter_icon2", Drawn("icon"));
+		Assert.Equal(new[] { "menu_2x/page 0.50", "menu_2x/page 1.00" }, g.Show().Where(l => l.StartsWith("page")).Select(l => l.Split(") ")[^1]));
 		g.Do("drag -2,0 3,0 0.2");
 		Assert.DoesNotContain(g.Show()[0].Split(' ')[3], new[] { "#f2445e", "#00b6e0" });
 		g.Do("wait 2");
 		Assert.Equal("Main Camera background #00b6e0", g.Show()[0]);
-		Assert.StartsWith("icon (0.00, 2.90) chapter_icon1", Drawn("icon"));
-		Assert.Equal(new[] { "page 1.00", "page 0.50" }, g.Show().Where(l => l.StartsWith("page")).Select(l => l.Split(") ")[^1]));
+		Assert.StartsWith("icon (0.00, 2.90) menu_2x/chapter_icon1", Drawn("icon"));
+		Assert.Equal(new[] { "menu_2x/page 1.00", "menu_2x/page 0.50" }, g.Show().Where(l => l.StartsWith("page")).Select(l => l.Split(") ")[^1]));
 		g.Do("key escape", "wait 3");
 		Assert.Contains("chapter_solved", Drawn("chapter1"));
 		Assert.Equal(-1, Saved().currentChapter);
@@ -155,21 +162,20 @@ public class MenuTests : IDisposable
 	[Fact]
 	public void PuzzleListLockedIgnoresTapsAndOpenOneSavesFadesMusicAndLoads()
 	{
-		Done("0-1", "0-2", "1-1", "1-1*");
-		Leave(1);
+		Done("0-1", "0-2", "1-1", "1-2", "2-1*");
+		Leave(2);
 		g.Do("wait 5");
-		Assert.Contains("puzzle_solved", Drawn("puzzle1"));
+		Assert.Contains("puzzle_unsolved", Drawn("puzzle1"));
 		Assert.StartsWith("pearlRenderer (-2.10, 1.80)", Drawn("pearlRenderer"));
-		Assert.Contains("puzzle_unsolved", Drawn("puzzle2"));
-		Assert.Contains("puzzle_locked", Drawn("puzzle3"));
-		g.Do("tap puzzle3", "wait 2");
+		Assert.Contains("puzzle_locked", Drawn("puzzle2"));
+		g.Do("tap puzzle2", "wait 2");
 		Assert.False(g.Saw("sound click"));
-		g.Do("tap puzzle2", "wait 0.3");
+		g.Do("tap puzzle1", "wait 0.25");
 		Assert.True(g.Saw("sound click"));
-		Assert.Equal("1-2", Saved().currentPuzzle);
-		Assert.InRange(Music.instance.audio.volume, 0.1f, 0.9f);
+		Assert.Equal("2-1", Saved().currentPuzzle);
+		Assert.InRange(Volume(), 0.1f, 0.9f);
 		g.Do("wait 2");
-		Assert.True(g.Saw("scene 1-2"));
+		Assert.True(g.Saw("scene 2-1"));
 	}
 
 	[Fact]
@@ -181,8 +187,8 @@ public class MenuTests : IDisposable
 		g.Do("wait 12");
 		Assert.StartsWith("pearlRenderer (-1.80, 1.40)", Drawn("pearlRenderer"));
 		g.Do("tap moonButton", "wait 4");
-		Assert.Equal("pearl8.1 (0.00, -0.90) pearl 1.00", Drawn("pearl8.1"));
-		Assert.Equal("pearl9.1 (0.00, -1.40) pearl 1.00 #000000", Drawn("pearl9.1"));
+		Assert.Equal("pearl8.1 (0.00, -0.90) menu_2x/pearl 1.00", Drawn("pearl8.1"));
+		Assert.Equal("pearl9.1 (0.00, -1.40) menu_2x/pearl 1.00 #000000", Drawn("pearl9.1"));
 		Assert.Contains("chapter_locked", Drawn("chapter10"));
 		g.Do("tap backButton", "wait 3");
 		Assert.Contains("chapter_unsolved", Drawn("chapter9"));
@@ -243,6 +249,12 @@ public class MenuTests : IDisposable
 		g.Do("wait 60");
 		Assert.True(g.Saw("sound Selected Puzzle") && g.Saw("sound Unselected Puzzle"));
 		Leave(1, "1-1");
+		g.Do("wait 8", "pause");
+		Assert.Equal(0, Volume());
+		g.Do("resume", "wait 1");
+		Assert.InRange(Volume(), 0.1f, 0.9f);
+		g.Do("wait 1.5");
+		Assert.Equal(1, Volume());
 		string playing = "";
 		for (int s = 0; s < 300; s++)
 		{
@@ -254,11 +266,5 @@ public class MenuTests : IDisposable
 		Assert.True(tracks.Length >= 6 && tracks.All(chapter1.Contains), string.Join(", ", tracks));
 		Assert.All(Enumerable.Range(1, tracks.Length - 1), i => Assert.DoesNotContain(tracks[i], tracks.Skip(i - 3).Take(Math.Min(i, 3))));
 		Assert.All(playing.Trim('-').Split('+', StringSplitOptions.RemoveEmptyEntries), rest => Assert.InRange(rest.Length, 10, 36));
-		g.Do("pause");
-		Assert.Equal(0, Music.instance.audio.volume);
-		g.Do("resume", "wait 1");
-		Assert.InRange(Music.instance.audio.volume, 0.1f, 0.9f);
-		g.Do("wait 1.5");
-		Assert.Equal(1, Music.instance.audio.volume);
 	}
 }

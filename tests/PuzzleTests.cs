@@ -45,13 +45,13 @@ public class PuzzleTests
 	{
 		using TestGame g = new TestGame();
 		List<string> intro = Run(g, "wait 2", "show", "wait 5", "show");
-		Assert.Contains("splash (0.00, 0.00) splash 1.00", intro);
-		Assert.Contains("puzzleLabel (2.88, 7.70) \"0 . 1\" 1.00", intro);
+		Assert.Contains("splash (0.00, 0.00) menu_2x/splash 1.00", intro);
+		Assert.Contains("puzzleLabel (2.88, 7.70) \"0 . 1\" size 160 1.00", intro);
 		Assert.Contains("message (0.00, 0.00) \"Connect the cyan blocks.\" 1.00", intro);
 		List<string> play = Run(g, "tap message", "drag A 3.96,3.85", "wait 2", "show");
 		Assert.Contains(play, l => l.StartsWith("A (3.60, 3.50)"));
 		Assert.Contains("sound solved_ditty", play);
-		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" 1.00", play);
+		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" size 40 1.00", play);
 		Assert.Contains(play, l => l.StartsWith("wall ") && l.EndsWith("#999999"));
 		Assert.DoesNotContain(play, l => l.StartsWith("puzzleLabel"));
 		Assert.Contains(Player.SceneObjects, o => o.name == "fireflies(Clone)");
@@ -71,12 +71,12 @@ public class PuzzleTests
 		List<string> lines = Run(g, Intro, "drag A 1.8,3.85", "drag B 3.24,3.85", "wait 2", "show");
 		Assert.Contains("sound mastered_ditty", lines);
 		Assert.DoesNotContain("sound solved_ditty", lines);
-		Assert.Contains("solvedLabel (2.88, 8.34) \"ILLUMINATION\" 1.00", lines);
+		Assert.Contains("solvedLabel (2.88, 8.34) \"ILLUMINATION\" size 40 1.00", lines);
 		string letters = string.Concat(Build.Data("glyphs.txt").Split('\n').Select(l => l.Trim())).ToUpper();
 		foreach (int i in new[] { 0, 1, 2 })
 		{
-			Assert.Contains($"glyph(Clone) ({1.8 + 0.72 * i:F2}, 4.01) {letters[i]} 1.00", lines);
-			Assert.Contains($"solved-glyph-glow(Clone) ({1.8 + 0.72 * i:F2}, 4.01) solved-glyph-glow 0.80", lines);
+			Assert.Contains($"glyph(Clone) ({1.8 + 0.72 * i:F2}, 4.01) atlas_2x/{letters[i]} 1.00", lines);
+			Assert.Contains($"solved-glyph-glow(Clone) ({1.8 + 0.72 * i:F2}, 4.01) atlas_2x/solved-glyph-glow 0.80", lines);
 		}
 		Assert.Contains(lines, l => l.StartsWith("message (0.00, 0.00) \"Illumination!"));
 		Clean(g);
@@ -92,14 +92,14 @@ public class PuzzleTests
 		using TestGame g = Open("1-1");
 		List<string> lines = Run(g, Intro, "tap moonPearl", "wait 1", "show");
 		Assert.Contains("sound moonPearlSound", lines);
-		Assert.Contains("moonPearlGlow (1.68, 8.34) moon_pearl 1.00", lines);
+		Assert.Contains("moonPearlGlow (1.68, 8.34) atlas_2x/moon_pearl 1.00", lines);
 		Assert.Contains(lines, l => l.StartsWith("message (0.00, 0.00) \"You found a moon pearl."));
 		Assert.Equal(ProgressState.Unsolved, Gc.GetPuzzleData("1-2")?.state);
 		Clean(g);
 		g.Boot();
 		Assert.True(Gc.GetPuzzleMoonPearl("1-1") && Gc.moonPearlTutorial);
 		lines = Run(Open("1-1", g), Intro, "tap moonPearl", "wait 1", "show");
-		Assert.Contains("moonPearlGlow (1.68, 8.34) moon_pearl 1.00", lines);
+		Assert.Contains("moonPearlGlow (1.68, 8.34) atlas_2x/moon_pearl 1.00", lines);
 		Assert.DoesNotContain(lines, l => l == "sound moonPearlSound" || l.StartsWith("message"));
 	}
 
@@ -114,7 +114,7 @@ public class PuzzleTests
 		g.Boot();
 		Open("1-1", g).Do(Intro);
 		Assert.Equal(new Cell(6, 4), At("B"));
-		Assert.Contains("reset (4.08, 8.34) reset 1.00", g.Show());
+		Assert.Contains("reset (4.08, 8.34) menu_2x/reset 1.00", g.Show());
 		Assert.Contains("scene 1-1", Run(g, "tap reset", "wait 1", "tap resetPuzzle", "wait 1"));
 		g.Do(Intro);
 		Assert.Equal(new Cell(6, 3), At("B"));
@@ -164,10 +164,10 @@ public class PuzzleTests
 	{
 		using TestGame g = Open("1-1");
 		g.Do(Intro, "tap cheatMaster", "tap cheatSolve", "wait 1");
-		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" 1.00", g.Show());
+		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" size 40 1.00", g.Show());
 		Assert.Equal(ProgressState.Solved, Gc.GetPuzzleState("1-1"));
 		List<string> lines = Run(g, "drag B 2.52,5.95", "wait 1", "tap cheatMaster", "tap cheatPearl", "wait 1", "show");
-		Assert.Contains("solvedLabel (2.88, 8.34) \"ILLUMINATION\" 1.00", lines);
+		Assert.Contains("solvedLabel (2.88, 8.34) \"ILLUMINATION\" size 40 1.00", lines);
 		Assert.Contains("sound moonPearlSound", lines);
 		Assert.Equal(ProgressState.Mastered, Gc.GetPuzzleState("1-1"));
 		Assert.True(Gc.GetPuzzleMoonPearl("1-1"));
@@ -182,7 +182,7 @@ public class PuzzleTests
 		using TestGame g = Open("1-1");
 		List<string> lines = Run(g, Intro, "drag B 4.68,3.15", "wait 1", "tap reset", "wait 1", "tap reset", "wait 1", "show");
 		Assert.Equal(new Cell(6, 3), At("B"));
-		Assert.Contains("reset (4.08, 8.34) undo 0.50", lines);
+		Assert.Contains("reset (4.08, 8.34) menu_2x/undo 0.50", lines);
 		Assert.DoesNotContain(lines, l => l.StartsWith("resetPuzzle"));
 		g.Do("drag B 4.68,3.15", "wait 1", "drag B 2.52,3.15", "wait 1", "tap reset", "wait 1", "tap reset", "wait 1");
 		Assert.Contains(g.Show(), l => l.StartsWith("resetPuzzle"));

@@ -36,14 +36,14 @@ public class ScreenTests
 		Assert.Equal(1, Object.FindObjectOfType<InGameMessage>().scaler.matchWidthOrHeight);
 		g.Do("wait 6");
 		List<string> show = g.Show();
-		Assert.Contains("A (5.04, 3.50) rg11111111h1r0 1.00 #00b6e0", show);
-		Assert.Contains("B (2.88, 1.40) rg11111111h1r0 1.00 #00b6e0", show);
-		Assert.Contains("wall (6.48, 4.90) 10000000 1.00", show);
-		Assert.Contains("tintBar (4.32, 5.79) tint_bar 1.00", show);
+		Assert.Contains("A (5.04, 3.50) atlas_2x/rg11111111h1r0 1.00 #00b6e0", show);
+		Assert.Contains("B (2.88, 1.40) atlas_2x/rg11111111h1r0 1.00 #00b6e0", show);
+		Assert.Contains("wall (6.48, 4.90) atlas_2x/10000000 1.00", show);
+		Assert.Contains("tintBar (4.32, 5.79) menu_2x/tint_bar 1.00", show);
 		g.Do("drag A 9,3.85", "wait 1");
 		Assert.StartsWith("A (5.76, 3.50)", Line(g, "A"));
 		g.Do("drag A 3.24,2.45", "wait 3");
-		Assert.Contains("solvedLabel (4.32, 5.79) \"SOLVED\" 1.00", g.Show());
+		Assert.Contains("solvedLabel (4.32, 5.79) \"SOLVED\" size 40 1.00", g.Show());
 		NoException(g);
 	}
 
@@ -54,7 +54,7 @@ public class ScreenTests
 	{
 		using TestGame g = Puzzle("1-2", 1024, 768);
 		g.Do("drag A 6.12,1.08", "wait 1", "drag A 3.96,1.08", "wait 1", "drag A 3.96,3.96", "wait 3");
-		Assert.Contains(g.Show(), l => l.StartsWith("solvedLabel (") && l.EndsWith("\"SOLVED\" 1.00"));
+		Assert.Contains(g.Show(), l => l.StartsWith("solvedLabel (") && l.EndsWith("\"SOLVED\" size 40 1.00"));
 		g.Do("screen 768 1024", "wait 1");
 		Assert.StartsWith("A (1.44, 3.50)", Line(g, "A"));
 		Assert.StartsWith("B (0.72, 3.50)", Line(g, "B"));
@@ -107,20 +107,22 @@ public class ScreenTests
 	// J23, 1-1 at a phone's and a large tablet's size: the screen picks the menu and puzzle sprites, scene and resource
 	// sprites swap to the larger puzzle atlas, labels scale, and the layout plays: A right to the wall, B up under it.
 	[Theory]
-	[InlineData(320, 480, true, MenuResolution.hand1x, SpriteResolution.r1x, "MenuBarHand(Clone)", 1f)]
-	[InlineData(1536, 2048, false, MenuResolution.r2x, SpriteResolution.r4x, "MenuBar(Clone)", 0.25f)]
-	public void ScreenSizePicksSpritesAndLayoutPlays(int w, int h, bool handheld, MenuResolution menu, SpriteResolution puzzle, string bar, float labelSize)
+	[InlineData(320, 480, true, MenuResolution.hand1x, SpriteResolution.r1x, "MenuBarHand(Clone)", "menu_hand_1x/", "", 40)]
+	[InlineData(1536, 2048, false, MenuResolution.r2x, SpriteResolution.r4x, "MenuBar(Clone)", "menu_2x/", "atlas_4x/", 160)]
+	public void ScreenSizePicksSpritesAndLayoutPlays(int w, int h, bool handheld, MenuResolution menu, SpriteResolution puzzle, string bar, string menuAtlas, string atlas, int labelSize)
 	{
 		using TestGame g = Puzzle("1-1", w, h, handheld);
 		Assert.Equal((menu, puzzle), (MetaCam.PreferredMenuResolution, MetaCam.PreferredPuzzleResolution));
 		Assert.Equal(bar, PuzzleController.instance.menuBar.name);
-		Assert.Equal(labelSize, Object.FindObjectOfType<PuzzleLabel>().textMesh.characterSize);
+		Assert.Contains($"\"1 . 1\" size {labelSize} ", Line(g, "puzzleLabel"));
+		Assert.Contains(") " + menuAtlas + "tint_bar ", Line(g, "tintBar"));
+		Assert.Contains(") " + atlas + "rg", Line(g, "A"));
 		Spritesheet sheet = MetaCam.instance.sprites;
 		SpriteRenderer[] scene = Player.SceneObjects.Where(o => o.name is "A" or "B" or "glyph" or "wall" or "moonPearl").Select(o => o.GetComponent<SpriteRenderer>()).Where(r => r != null).ToArray();
 		Assert.Equal(puzzle > SpriteResolution.r1x, scene.All(r => r.sprite == sheet.GetSpriteByName(r.sprite.name)));
 		Assert.Equal(puzzle > SpriteResolution.r1x, Resources.Load<SpriteRenderer>("1_hori").sprite == sheet.GetSpriteByName("1_hori"));
 		g.Do("drag A 9,5.95", "wait 1", "drag B 4.68,9", "wait 3");
-		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" 1.00", g.Show());
+		Assert.Contains("solvedLabel (2.88, 8.34) \"SOLVED\" size 40 1.00", g.Show());
 		NoException(g);
 	}
 }
