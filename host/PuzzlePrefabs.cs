@@ -36,7 +36,7 @@ internal static class PuzzlePrefabs
 			goo[i] = g.AddComponent<StickyGoo>();
 			goo[i].length = i + 1;
 			goo[i].stretches = new[] { Part("stretch", g.transform, "goo_stretch").transform };
-			goo[i].gooSprite = Part("goo", g.transform, (i + 1) + "_bottom_sticky").GetComponent<SpriteRenderer>();
+			goo[i].gooSprite = Part("goo", g.transform, (i + 1) + "_right_sticky").GetComponent<SpriteRenderer>();
 			goo[i].gooTrans = goo[i].gooSprite.transform;
 			Player.RegisterResource(g.name, g);
 			plops[i] = Build.Prefab(Build.Obj("sticky_plop_" + (i + 1)).AddComponent<ParticleSystem>());

@@ -56,7 +56,6 @@ public class StickyGoo : MonoBehaviour {
 					holdingBlock.goos.Remove(goalGoo);
 				}
 				Break();
-				AudioSource.PlayClipAtPoint(PuzzleController.instance.stickyBreakSound, Vector3.zero);
 				yield break;
 			}
 			yield return null;

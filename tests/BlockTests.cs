@@ -88,7 +88,7 @@ public class BlockTests
 		Clean(g);
 	}
 
-	// 5-1: K sticky beside the crate X, a wall above K.
+	// 5-1: K sticky beside the crate X, a wall above K; R orange, below, comes up to K's left side.
 	[Fact]
 	public void StickyFollowsItsGooUntilPulledTooFar()
 	{
@@ -98,9 +98,11 @@ public class BlockTests
 		Assert.Contains(g.Show(), l => l.StartsWith("goo ") && l.Contains("_sticky"));
 		g.Do("drag X 2.52,3.8", "wait 2");
 		Assert.Equal((new Cell(3, 5), new Cell(2, 5)), (At("X"), At("K")));
-		Assert.Contains("sound stickyBreakSound", Run(g, "drag X 2.52,7", "wait 2"));
+		g.Do("drag X 2.52,7", "wait 2");
 		Assert.Equal((new Cell(3, 8), new Cell(2, 7)), (At("X"), At("K")));
 		Assert.DoesNotContain(g.Show(), l => l.StartsWith("goo ") || l.StartsWith("stretch "));
+		g.Do("drag R 1.08,5.4", "wait 2");
+		Assert.Contains(g.Show(), l => l.StartsWith("goo ") && l.Contains(" atlas_2x/1_right_sticky "));
 		Clean(g);
 	}
 
@@ -137,6 +139,12 @@ public class BlockTests
 		Application.LoadLevel("8-1");
 		g.Do("wait 5");
 		Assert.Equal((new Cell(3, 7), BlockColor.Red), (At("F"), Named("F").colorId));
+		// Down, left, up and right: the cube is drawn on its block's cell after each roll.
+		foreach ((string to, string drawn) in new[] { ("2.52,4.6", "(2.52, 4.56)"), ("1.8,4.6", "(1.80, 4.56)"), ("1.8,5.3", "(1.80, 5.26)"), ("2.52,5.3", "(2.52, 5.26)") })
+		{
+			g.Do("drag F " + to, "wait 2");
+			Assert.StartsWith("flipblock " + drawn, g.Show().Single(l => l.StartsWith("flipblock ")));
+		}
 		Clean(g);
 	}
 
