@@ -143,7 +143,8 @@ internal static class Host
 		{
 			string[] n = t.Split('#');
 			int nth = n.Length > 1 ? int.Parse(n[1]) : 1;
-			GameObject go = Player.SceneObjects.Where(g => g.name == n[0] && Seen(g.transform.position)).Skip(nth - 1).FirstOrDefault();
+			Camera[] cams = Cameras();
+			GameObject go = Player.SceneObjects.Where(g => g.name == n[0] && cams.Any(c => In(c, g.transform.position))).Skip(nth - 1).FirstOrDefault();
 			if (go == null)
 			{
 				throw new ArgumentException("no object " + t);
@@ -162,7 +163,8 @@ internal static class Host
 	// its colour where that is not white; then each playing audio source, its clip and volume.
 	static void Show()
 	{
-		foreach (Camera c in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled))
+		Camera[] cams = Cameras();
+		foreach (Camera c in cams)
 		{
 			Player.Write(c.name + " background " + Hex(c.backgroundColor));
 		}
@@ -190,7 +192,7 @@ internal static class Host
 					color.a *= t.GetComponent<CanvasGroup>()?.alpha ?? 1;
 				}
 			}
-			if (what != null && Seen(p))
+			if (what != null && cams.Any(c => In(c, p)))
 			{
 				string tint = color.r == 1 && color.g == 1 && color.b == 1 ? "" : " " + Hex(color);
 				Player.Write(string.Format(CultureInfo.InvariantCulture, "{0} ({1:F2}, {2:F2}) {3} {4:F2}{5}", g.name, p.x, p.y, what, color.a, tint));
@@ -202,12 +204,12 @@ internal static class Host
 		}
 	}
 
-	// Within an enabled camera's view, or half a unit beyond its edges.
-	static bool Seen(Vector3 p)
+	static Camera[] Cameras()
 	{
-		return UnityEngine.Object.FindObjectsOfType<Camera>().Any(c => c.enabled && In(c, p));
+		return UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
 	}
 
+	// Within the camera's view, or half a unit beyond its edges.
 	static bool In(Camera c, Vector3 p)
 	{
 		Vector3 a = c.ScreenToWorldPoint(Vector3.zero), b = c.ScreenToWorldPoint(new Vector3(c.pixelWidth, c.pixelHeight));
