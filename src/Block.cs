@@ -897,7 +897,7 @@ public class Block : MonoBehaviour {
       } else if (LeanTween.isTweening(sleepId)) {
         LeanTween.cancel(sleepObject, sleepId);
       }
-      sleepSprite.tag = null;
+      sleepSprite.tag = "Untagged";
       sleepId = sleepSprite.AnimateAlpha(0.2f, 0.5f).setEase(LeanTweenType.easeInOutCubic).setOnComplete(OnStartHypnoComplete).setDelay(delay).uniqueId;
       return true;
     }

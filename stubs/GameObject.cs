@@ -9,7 +9,9 @@ namespace UnityEngine
     {
         internal readonly List<Component> comps = new List<Component>();
         internal bool self = true, asset, keep, waiting = Player.inside == 0;
-        public string tag = "Untagged";
+        string _tag = "Untagged";
+        // The engine refuses a tag the project doesn't define, and null is never one.
+        public string tag { get { return _tag; } set { _tag = value ?? throw new ArgumentNullException(nameof(tag), "Tag is not defined."); } }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name)
