@@ -264,6 +264,11 @@ public class MenuBar : MonoBehaviour
 
 	void OnWillHideAudioDrawer()
 	{
+		if (GameControl.instance.currentChapterIndex == 0)
+		{
+			return;
+		}
+
 		defaultResetButton.gameObject.SetActive(true);
 		defaultPearlButton.gameObject.SetActive(true);
 		

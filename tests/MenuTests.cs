@@ -239,6 +239,11 @@ public class MenuTests : IDisposable
 		g.Do("tap audioButton", "wait 1", "tap soundCheck", "wait 0.5", "tap musicCheck", "wait 0.5");
 		Assert.Equal(1, AudioListener.volume);
 		Assert.True(g.Saw("sound Selected Puzzle"));
+		// The tutorial's bar has no reset or pearl button, and closing its drawer brings none back.
+		Leave(0, "0-1");
+		g.Do("wait 8", "tap message", "tap audio", "wait 1", "tap 3,2.5", "wait 1");
+		Assert.Equal(("", ""), (Drawn("reset"), Drawn("pearlButton")));
+		Assert.EndsWith("audio 1.00", Drawn("audio"));
 	}
 
 	[Fact]
