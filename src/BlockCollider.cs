@@ -32,12 +32,12 @@ public class BlockCollider {
 
 	public BlockCollider(BlockCollider collider) {
 		edges = new Edge[collider.edges.Length];
-		System.Array.Copy(collider.edges, edges,
-				edges.Length);
+		for (int i = 0; i < edges.Length; i++)
+			edges[i] = new Edge(collider.edges[i], Vector2.zero);
 
 		corners = new Corner[collider.corners.Length];
-		System.Array.Copy(collider.corners, corners,
-				corners.Length);
+		for (int i = 0; i < corners.Length; i++)
+			corners[i] = new Corner(collider.corners[i], Vector2.zero);
 
 		bounds = collider.bounds;
 	}
@@ -220,9 +220,9 @@ public class BlockCollider {
 					+ "shape string. ");
 
 			Debug.Log(string.Empty
-					+ grid[0, 0] + grid[1, 0] + grid[2, 0]
-					+ grid[0, 1] + grid[1, 1] + grid[2, 1]
-					+ grid[0, 2] + grid[1, 2] + grid[2, 2]);
+					+ Grid(grid, 0, 0) + Grid(grid, 1, 0) + Grid(grid, 2, 0)
+					+ Grid(grid, 0, 1) + Grid(grid, 1, 1) + Grid(grid, 2, 1)
+					+ Grid(grid, 0, 2) + Grid(grid, 1, 2) + Grid(grid, 2, 2));
 
 			return;
 		}

@@ -79,7 +79,7 @@ public class BlockSprite : MonoBehaviour {
 						}
 					}
 					if (r == null) {
-						GameObject o = (GameObject)Instantiate(transform.GetChild(0).gameObject);
+						GameObject o = transform.GetChild(0).gameObject;
 						o = (GameObject)Instantiate(o, newLoc, Quaternion.identity);
 						o.name = this.name;
 						o.transform.parent = this.transform;
@@ -92,7 +92,12 @@ public class BlockSprite : MonoBehaviour {
 				}
 			}
 		}
-		spriteRenderers = results.ToArray();
+		for (int j = index; j < results.Count; j++) {
+			if (results[j] != null) {
+				Destroy(results[j].gameObject);
+			}
+		}
+		spriteRenderers = results.GetRange(0, index).ToArray();
 	}
 
 	public string blockName {

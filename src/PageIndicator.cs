@@ -48,7 +48,7 @@ public class PageIndicator : MonoBehaviour
 			}
 			while (t.childCount > value)
 			{
-				Destroy(t.GetChild(t.childCount - 1).gameObject);
+				DestroyImmediate(t.GetChild(t.childCount - 1).gameObject);
 			}
 			for (int i = 0; i < t.childCount; i++)
 			{
