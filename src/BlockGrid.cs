@@ -232,7 +232,7 @@ public class BlockGrid {
 							if (adjacent.isSticky) stickyEdges.Add(edge);
 						} else {
 							adjacent.Sleep();
-							block.DetachGoos();
+							adjacent.DetachGoos();
 							DetachBlockStatic(adjacent);
 							sleeping = true;
 						}

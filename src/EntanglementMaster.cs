@@ -29,6 +29,9 @@ public class EntanglementMaster : MonoBehaviour {
 		if (pauseStatus) {
 			audio.Stop();
 		}
+		else if (_isEntangled) {
+			audio.Play();
+		}
 	}
 
 	public bool isSleeping {

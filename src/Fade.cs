@@ -51,6 +51,10 @@ public class Fade : MonoBehaviour {
 		guiLayer = gameObject.AddComponent<GUILayer>();
 	}
 
+	void OnDestroy () {
+		Destroy(style.normal.background);
+	}
+
 	void Update () {
 		time += Time.deltaTime;
 		_color.a = Mathf.Lerp(startAlpha, endAlpha, Mathf.Clamp(time, 0f, duration) / duration);

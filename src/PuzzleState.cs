@@ -112,6 +112,8 @@ public class PuzzleState {
 
         newState.moveCount = moveCount;
         newState.playTime = playTime;
+        newState.solved = solved;
+        newState.mastered = mastered;
         newState.states = (BlockState[])states.Clone();
         if (flips != null) {
 

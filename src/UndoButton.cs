@@ -26,6 +26,7 @@ public class UndoButton : Button {
         case UndoState.None:
           this.spriteRenderer.color = Util.SetAlpha(this.spriteRenderer.color, 0.5f);
           this.spriteRenderer.sprite = MetaCam.instance.sprites.GetMenuSpriteByName("undo");
+          this.showAlpha = 0.5f;
           break;
         case UndoState.Undo:
           this.spriteRenderer.color = Util.SetAlpha(this.spriteRenderer.color, 1.0f);
