@@ -39,7 +39,7 @@ public class PuzzleTests
 		Assert.DoesNotContain(g.Lines, l => l.StartsWith("exception:") || l.StartsWith("bad command"));
 	}
 
-	// J9 as the README shows it: a new player's first puzzle (A and B cyan); A dragged onto B's top links them.
+	// As the README shows it: a new player's first puzzle (A and B cyan); A dragged onto B's top links them.
 	[Fact]
 	public void NewPlayerLinksTheCyanBlocksAndTheSolveIsSaved()
 	{
@@ -63,7 +63,7 @@ public class PuzzleTests
 		Assert.Equal(ProgressState.Unsolved, Gc.GetPuzzleData("0-2")?.state);
 	}
 
-	// J10, 1-1: red A (two wide) and B laid over the three glyphs side by side.
+	// 1-1: red A (two wide) and B laid over the three glyphs side by side.
 	[Fact]
 	public void CoveringEveryGlyphWhileLinkedIlluminates()
 	{
@@ -85,7 +85,7 @@ public class PuzzleTests
 		Assert.True(Gc.glyphTutorial);
 	}
 
-	// J11, 1-1: the pearl lies in the top-right cell.
+	// 1-1: the pearl lies in the top-right cell.
 	[Fact]
 	public void TappedPearlFliesToTheBarIsSavedAndShownFoundOnReturn()
 	{
@@ -103,7 +103,7 @@ public class PuzzleTests
 		Assert.DoesNotContain(lines, l => l == "sound moonPearlSound" || l.StartsWith("message"));
 	}
 
-	// J19, 1-1: B starts at column 6, row 3; it goes up a row, then left. Undone, paused, the game ended and back.
+	// 1-1: B starts at column 6, row 3; it goes up a row, then left. Undone, paused, the game ended and back.
 	[Fact]
 	public void UndoAndPauseKeepTheLayoutAndResetRestartsThePuzzle()
 	{
@@ -122,7 +122,7 @@ public class PuzzleTests
 		Clean(g);
 	}
 
-	// J20, 1-1: no pearl found yet; back keeps the move, and after a solve next goes on to 1-2.
+	// 1-1: no pearl found yet; back keeps the move, and after a solve next goes on to 1-2.
 	[Fact]
 	public void MenuBarHintsGoesBackAndOnToTheNextPuzzle()
 	{
@@ -138,7 +138,7 @@ public class PuzzleTests
 		Clean(g);
 	}
 
-	// J21, 2-1: the message speaks of the locked block L; M is an ordinary red block.
+	// 2-1: the message speaks of the locked block L; M is an ordinary red block.
 	[Fact]
 	public void ChapterOpeningMessageBringsItsBlockLaterWithItsSoundAndATapGivesControlBack()
 	{
@@ -158,7 +158,7 @@ public class PuzzleTests
 		Clean(g);
 	}
 
-	// J24, 1-1: master is refused until the colours link; solve, master and pearl by their hidden buttons.
+	// 1-1: master is refused until the colours link; solve, master and pearl by their hidden buttons.
 	[Fact]
 	public void CheatsSolveMasterALinkedPuzzleAndTakeThePearl()
 	{

@@ -1,4 +1,4 @@
-// Orientation (J22) and resolution (J23) through the host: `screen W H` turns the game, the screen's size picks sprites.
+// Orientation and resolution through the host: `screen W H` turns the game, the screen's size picks sprites.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -26,7 +26,7 @@ public class ScreenTests
 		Assert.DoesNotContain(g.Lines, l => l.StartsWith("exception:"));
 	}
 
-	// J22, 0-1 (A and B cyan): turned to landscape while its message shows, the board, walls and menu bar turn and the
+	// 0-1 (A and B cyan): turned to landscape while its message shows, the board, walls and menu bar turn and the
 	// message takes its landscape layout; A stops at a turned wall, then solves beside B.
 	[Fact]
 	public void FirstPuzzleTurnedToLandscapePlaysOn()
@@ -104,7 +104,7 @@ public class ScreenTests
 		Assert.StartsWith("A (5.76, 3.50)", Line(back, "A"));
 	}
 
-	// J23, 1-1 at a phone's and a large tablet's size: the screen picks the menu and puzzle sprites, scene and resource
+	// 1-1 at a phone's and a large tablet's size: the screen picks the menu and puzzle sprites, scene and resource
 	// sprites swap to the larger puzzle atlas, labels scale, and the layout plays: A right to the wall, B up under it.
 	[Theory]
 	[InlineData(320, 480, true, MenuResolution.hand1x, SpriteResolution.r1x, "MenuBarHand(Clone)", "menu_hand_1x/", "", 40)]
