@@ -26,9 +26,9 @@ public class ChapterButton : StateButton {
 		}
 		
 		if (shadow != null) {
-			bool sa = (_state == ProgressState.Unsolved);
-			if (shadow.activeSelf != sa) {
-				shadow.SetActive(sa);
+			bool enableShadow = (_state == ProgressState.Unsolved);
+			if (shadow.activeSelf != enableShadow) {
+				shadow.SetActive(enableShadow);
 			}
 		}
 

@@ -23,7 +23,7 @@ public class MenuControl : MonoBehaviour
 	public static float GetHideStateButtonDelay(int i, int goalIndex, int count, float baseDelay)
 	{
 		int delayFrames = Mathf.Max((count-1) - goalIndex, goalIndex);
-		float delayTarget = baseDelay + (float)(delayFrames - Mathf.Abs(i - goalIndex))*0.05f;
+		float delayTarget = baseDelay + (delayFrames - Mathf.Abs(i - goalIndex))*0.05f;
 		if (i == goalIndex)
 		{
 			delayTarget += 0.1f;

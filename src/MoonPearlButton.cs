@@ -6,7 +6,7 @@ public class MoonPearlButton : Button
 	private SpriteRenderer _pearlRenderer;
 	private SpriteRenderer pearlRenderer {
 		get {
-			if (_pearlRenderer == null && transform.transform.childCount > 0)
+			if (_pearlRenderer == null && transform.childCount > 0)
 			{
 				_pearlRenderer = transform.GetChild(0).GetComponent<SpriteRenderer>();
 			}

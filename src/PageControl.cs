@@ -137,7 +137,7 @@ public class PageControl : MonoBehaviour
 			{
 				int min = 0;
 				int max = pages.Length - 1;
-				indicator.currentIndex = Mathf.Clamp(_currentIndex - Mathf.RoundToInt((float)speed / (float)speedAbs), min, max);
+				indicator.currentIndex = Mathf.Clamp(_currentIndex - Mathf.RoundToInt(speed / speedAbs), min, max);
 			}
 			else
 			{

@@ -39,7 +39,7 @@ public class StateButton : Button {
 
   Action onCompleteShow;
   public override void OnShow() {
-    this.interactive = !(this._state == ProgressState.Locked);
+    this.interactive = this._state != ProgressState.Locked;
     if (this.onCompleteShow != null) {
       this.onCompleteShow();
     }

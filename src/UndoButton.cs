@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
 public class UndoButton : Button {
-  private static string[] anim = new string[8] {
+  private static string[] anim = new string[] {
     "undo",
     "reset00",
     "reset01",
