@@ -315,7 +315,7 @@ public class PuzzleController : MonoBehaviour
                 // single member drives the group while the rest only collide.
                 b.Move = new BlockEventMethod(b.MoveOnlyCollide);
             }
-            block.entangleMaster.lastBlock.Move = block.isAttached ? (BlockEventMethod)block.attachedMoveMethod : (BlockEventMethod)block.draggedMoveMethod;
+            block.entangleMaster.lastBlock.Move = block.isAttached ? block.attachedMoveMethod : block.draggedMoveMethod;
             // An unattached flip also hands its stepped finish to lastBlock, matching what
             // GrabFlip gives a non-entangled flip.
             if (block.typeId == BlockType.Flip && !block.isAttached)
@@ -427,8 +427,8 @@ public class PuzzleController : MonoBehaviour
                 // Unlock all collider axes. These flags are important during
                 // movment, but a grabbed block can do whatever it wants.
 
-                block.blockCollider.lockX = 0;
-                block.blockCollider.lockY = 0;
+                block.blockCollider.lockX = CollLock.None;
+                block.blockCollider.lockY = CollLock.None;
 
                 // Unlink all prior links, which also causes a UI update and
                 // sound to play that tells the user they broke a link.
@@ -725,9 +725,7 @@ public class PuzzleController : MonoBehaviour
             blockLists[ci].Add(block);
         }
 
-        FlipBlock flip = (FlipBlock)block;
-
-        if (flip.oldColorId != block.colorId)
+        if (block.oldColorId != block.colorId)
         {
             // Unlay the old block with our unique color. Note
             // that Flips don't really have links, but they do have a
@@ -741,7 +739,7 @@ public class PuzzleController : MonoBehaviour
                 grid.UnlinkColor(b.colorId);
             }
 
-            int oci = (int)flip.oldColorId;
+            int oci = (int)block.oldColorId;
             List<Block> bl = blockLists[oci];
             // oldBlock is null when the old colour's list is missing or empty. In that case there
             // is nothing left to re-link.
@@ -756,7 +754,7 @@ public class PuzzleController : MonoBehaviour
                 CheckColor(oldBlock, true);
             }
 
-            flip.oldColorId = block.colorId;
+            block.oldColorId = block.colorId;
         }
 
         // An entangled flip's group marker is retinted to the group colour at EntangleAlpha, in
@@ -1198,7 +1196,7 @@ public class PuzzleController : MonoBehaviour
             // Fly the pearl to the solved menu or main menu.
 
             Transform glow = moonPearl.transform.GetChild(0);
-            ((SpriteRenderer)glow.GetComponent<SpriteRenderer>()).sortingOrder = 2;
+            glow.GetComponent<SpriteRenderer>().sortingOrder = 2;
 
             Vector3 pos = (menuBar.solved ? menuBar.solvedPearlButton.transform : menuBar.defaultPearlButton.transform).position;
             Vector3 start = glow.position;
@@ -1226,18 +1224,18 @@ public class PuzzleController : MonoBehaviour
     /// </summary>
     private void OnMoonGrabComplete()
     {
-        Transform parent = moonPearl.transform.GetChild(0);
-        parent.parent = menuBar.defaultPearlButton.transform;
-        parent.localPosition = Vector3.zero;
-        parent.localRotation = Quaternion.identity;
+        Transform glow = moonPearl.transform.GetChild(0);
+        glow.parent = menuBar.defaultPearlButton.transform;
+        glow.localPosition = Vector3.zero;
+        glow.localRotation = Quaternion.identity;
 
         if (MetaCam.PreferredMenuResolution > MenuResolution.r1x)
         {
-            parent.localScale = Vector3.one * 0.75f;
+            glow.localScale = Vector3.one * 0.75f;
         }
 
         // Instantiate a copy for the solved menu and set it as a grandchild.
-        Transform child = (Transform)Instantiate(parent);
+        Transform child = (Transform)Instantiate(glow);
         child.parent = menuBar.solvedPearlButton.transform;
 
         child.localPosition = Vector3.zero;
@@ -1514,7 +1512,7 @@ public class PuzzleController : MonoBehaviour
             if (GameControl.instance.GetPuzzleMoonPearl())
             {
                 moonPearl.isFound = true;
-                ((SpriteRenderer)moonPearl.transform.GetChild(0).GetComponent<SpriteRenderer>()).sortingOrder = 2;
+                moonPearl.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 2;
                 OnMoonGrabComplete();
             }
         }
@@ -1611,7 +1609,7 @@ public class PuzzleController : MonoBehaviour
 
                 if (masters[eId] == null)
                 {
-                    masters[eId] = (EntanglementMaster)(Instantiate(masterPrefab, Vector3.zero, Quaternion.identity) as EntanglementMaster);
+                    masters[eId] = Instantiate(masterPrefab, Vector3.zero, Quaternion.identity) as EntanglementMaster;
                 }
                 masters[eId].AddBlock(block);
             }
@@ -1696,11 +1694,9 @@ public class PuzzleController : MonoBehaviour
         // fades the floor glyphs and records Mastered as the puzzle state.
         if (allColorsLinked && !previousMaster)
         {
-            int index = 0;
             foreach (Glyph glyph in floorGlyphs)
             {
                 glyph.color = new Color(1, 1, 1, 0.25f);
-                index++;
             }
 
             previousMaster = true;
@@ -1869,12 +1865,12 @@ public class PuzzleController : MonoBehaviour
 
         // Fade the background out.
 
-        Fade o = Camera.main.gameObject.AddComponent<Fade>();
+        Fade fade = Camera.main.gameObject.AddComponent<Fade>();
 
-        o.fadeType = FadeType.Out;
+        fade.fadeType = FadeType.Out;
         if (gc.currentPuzzleName != null)
         {
-            o.color = WallGrid.BackgroundColorForId((BlockColor)(gc.currentChapterIndex - 1));
+            fade.color = WallGrid.BackgroundColorForId((BlockColor)(gc.currentChapterIndex - 1));
         }
         else
         {
@@ -1882,14 +1878,14 @@ public class PuzzleController : MonoBehaviour
 
             if (gc.currentChapterIndex == -1)
             {
-                o.color = (gc.chapterToComplete == -2) ? MoonPearlMenuControl.BackgroundColor : MainMenuControl.BackgroundColor;
+                fade.color = (gc.chapterToComplete == -2) ? MoonPearlMenuControl.BackgroundColor : MainMenuControl.BackgroundColor;
             }
             else
             {
-                o.color = Block.ColorForId((BlockColor)(gc.currentChapterIndex - 1));
+                fade.color = Block.ColorForId((BlockColor)(gc.currentChapterIndex - 1));
             }
         }
-        o.onComplete = new CompleteFadeMethod(OnHideComplete);
+        fade.onComplete = new CompleteFadeMethod(OnHideComplete);
     }
 
     /// <summary>
