@@ -1392,8 +1392,8 @@ public class Block : MonoBehaviour {
   }
 
   protected virtual void ResetSteppedCollLocks() {
-    blockCollider.lockX = stepNorm.y != 0 ? 3u : (blockCollider.lockX & 0x3FF03FFu) << 2;
-    blockCollider.lockY = stepNorm.x != 0 ? 3u : (blockCollider.lockY & 0x3FF03FFu) << 2;
+    blockCollider.lockX = stepNorm.y != 0 ? CollLock.Axis : (blockCollider.lockX & CollLock.AxisAll) << 2;
+    blockCollider.lockY = stepNorm.x != 0 ? CollLock.Axis : (blockCollider.lockY & CollLock.AxisAll) << 2;
   }
 
   public virtual void TranslateStepped(Vector3 move) {

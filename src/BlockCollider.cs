@@ -24,8 +24,8 @@ public class BlockCollider {
 	public uint lockY { get { return locks[1]; } set { locks[1] = value; } }
 
 	public void StepLocks() {
-		locks[0] = (locks[0] & 0x3FF03FFu) << 2;
-		locks[1] = (locks[1] & 0x3FF03FFu) << 2;
+		locks[0] = (locks[0] & CollLock.AxisAll) << 2;
+		locks[1] = (locks[1] & CollLock.AxisAll) << 2;
 	}
 
 	public BlockCollider() {}
@@ -228,7 +228,7 @@ public class BlockCollider {
 		}
 
 		Corner cornerCur	= startCorner;
-		Corner cornerPrev	= null;
+		Corner cornerNext	= null;
 
 		List<Edge> edgeList	= new List<Edge>();
 
@@ -274,11 +274,11 @@ public class BlockCollider {
 				? startCornerCol + edgeDir : startCornerRow + edgeDir;
 
 			while (i < cornerGrid.GetLength(edgeAxis)) {
-				cornerPrev	= (edgeAxis == 0)
+				cornerNext	= (edgeAxis == 0)
 					? cornerGrid[i, startCornerRow]
 					: cornerGrid[startCornerCol, i];
 
-				if (cornerPrev != null) {
+				if (cornerNext != null) {
 					if (edgeAxis == 0)
 						startCornerCol	= i;
 					else // 1
@@ -290,7 +290,7 @@ public class BlockCollider {
 				i	+= edgeDir;
 			}
 
-			if (cornerPrev == null) {
+			if (cornerNext == null) {
 				Debug.Log("Could not find the next corner. "
 						+ "Something is wrong. ");
 				break;
@@ -303,13 +303,13 @@ public class BlockCollider {
 				if (edgeDir == 1) {
 					bounds.l	= cornerCur.box.r;
 					bounds.b	= cornerCur.box.b;
-					bounds.r	= cornerPrev.box.l;
-					bounds.t	= cornerPrev.box.t
+					bounds.r	= cornerNext.box.l;
+					bounds.t	= cornerNext.box.t
 						+ BlockCollider.Radius;
 				} else { // -1
 					dir		= Direction.Up;
-					bounds.l	= cornerPrev.box.r;
-					bounds.b	= cornerPrev.box.b
+					bounds.l	= cornerNext.box.r;
+					bounds.b	= cornerNext.box.b
 						- BlockCollider.Radius;
 					bounds.r	= cornerCur.box.l;
 					bounds.t	= cornerCur.box.t;
@@ -320,12 +320,12 @@ public class BlockCollider {
 					bounds.l	= cornerCur.box.l
 						- BlockCollider.Radius;
 					bounds.b	= cornerCur.box.t;
-					bounds.r	= cornerPrev.box.r;
-					bounds.t	= cornerPrev.box.b;
+					bounds.r	= cornerNext.box.r;
+					bounds.t	= cornerNext.box.b;
 				} else { // -1
 					dir		= Direction.Left;
-					bounds.l	= cornerPrev.box.l;
-					bounds.b	= cornerPrev.box.t;
+					bounds.l	= cornerNext.box.l;
+					bounds.b	= cornerNext.box.t;
 					bounds.r	= cornerCur.box.r
 						+ BlockCollider.Radius;
 					bounds.t	= cornerCur.box.b;
@@ -335,8 +335,8 @@ public class BlockCollider {
 			Edge e	= new Edge(bounds, dir);
 			edgeList.Add(e);
 
-			cornerCur		= cornerPrev;
-			cornerPrev		= null;
+			cornerCur		= cornerNext;
+			cornerNext		= null;
 
 			edgeCyclingAlarm++;
 		} while (cornerCur != startCorner);
@@ -481,7 +481,7 @@ public class BlockCollider {
 
 					int axis	= (int)otherEdge.axis;
 					locks[axis]	|= otherEdge.collLock
-						& 3u;
+						& CollLock.Axis;
 
 					absoluteEdge	= false;
 				}
@@ -507,13 +507,13 @@ public class BlockCollider {
 	}
 
 	static uint GetCollLock(Vector2 overlap, int axis) {
-		float o		= (float)overlap[axis];
+		float o		= overlap[axis];
 
 		// E.g. If overlap.x > 0, we don't want to lock x + / -.
 		if (o > 0)
-			return 0x2AA02AAu;
+			return CollLock.PositiveAll;
 		else if (o < 0)
-			return 0x1550155u;
+			return CollLock.NegativeAll;
 
 		return 0;
 	}
@@ -561,13 +561,13 @@ public class BlockCollider {
 					 */
 					uint s	= 0;
 
-					uint l	= (uint)selfEdge.collLock & 3;
+					uint l	= selfEdge.collLock & CollLock.Axis;
 					s	|= ((locks[axis] & l)
-							>> (int)(l - 1 & 31));
+							>> (int)(l - 1));
 
-					uint oL	= (uint)otherEdge.collLock & 3;
+					uint oL	= otherEdge.collLock & CollLock.Axis;
 					s	|= ((other.locks[axis] & oL)
-							<< (int)(2 - oL & 31));
+							<< (int)(2 - oL));
 
 					switch (s) {
 					case 0:	// No locks are on.
@@ -575,12 +575,12 @@ public class BlockCollider {
 						 * are already on.
 						 */
 						uint sLock	= locks[axis]
-							& 0x3FF0000u
+							& CollLock.AxisSoftAll
 							& selfEdge.collLock;
 						bool self	= sLock != 0;
 
 						uint oLock	= other.locks[axis]
-							& 0x3FF0000u
+							& CollLock.AxisSoftAll
 							& otherEdge.collLock;
 						bool otherOn	= oLock != 0;
 
@@ -616,9 +616,8 @@ public class BlockCollider {
 							// 0.
 							if (priority == 0)
 								other.locks[axis]
-								|= (uint)
-								selfEdge.collLock
-								& 0x30000u;
+								|= selfEdge.collLock
+								& CollLock.AxisSoft;
 						} else if (other.priority
 								< priority) {
 							/* Priority high,
@@ -629,9 +628,8 @@ public class BlockCollider {
 
 							if (other.priority == 0)
 								locks[axis]
-								|= (uint)
-								otherEdge.collLock
-								& 0x30000u;
+								|= otherEdge.collLock
+								& CollLock.AxisSoft;
 						} else {
 							/* Halved sizing. */
 							overlap3[axis]
@@ -649,7 +647,7 @@ public class BlockCollider {
 						other.locks[axis]
 							|= locks[axis]
 							& selfEdge.collLock
-							& 0x3FFu;
+							& CollLock.AxisHardAll;
 
 						break;
 					case 2: // Only theirs is on.
@@ -661,7 +659,7 @@ public class BlockCollider {
 						locks[axis]
 							|= other.locks[axis]
 							& otherEdge.collLock
-							& 0x3FFu;
+							& CollLock.AxisHardAll;
 						break;
 					case 3:	// They're both on.
 						/* Can't constrain what's already
@@ -669,12 +667,12 @@ public class BlockCollider {
 						locks[axis]
 							|= other.locks[axis]
 							& otherEdge.collLock
-							& 0x3FFu;
+							& CollLock.AxisHardAll;
 							
 						other.locks[axis]
 							|= locks[axis]
 							& selfEdge.collLock
-							& 0x3FFu;
+							& CollLock.AxisHardAll;
 						absoluteEdge	= false;
 						continue;
 					}
@@ -710,14 +708,14 @@ public class BlockCollider {
 						uint s	= 0;
 
 						uint l	= GetCollLock(overlap3, a);
-						l	&= 3;
+						l	&= CollLock.Axis;
 						s	|= ((locks[a] & l)
-								>> (int)(l - 1 & 31));
+								>> (int)(l - 1));
 
 						uint oL	= GetCollLock(overlapOther, a);
-						oL	&= 3;
+						oL	&= CollLock.Axis;
 						s	|= ((other.locks[a] & oL)
-								<< (int)(2 - oL & 31));
+								<< (int)(2 - oL));
 
 						switch (s) {
 						case 0:	// No locks are on.

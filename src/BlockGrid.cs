@@ -39,9 +39,9 @@ public class BlockGrid {
 		}
 	}
 	
-	public Cell Set(Block block, bool flag) {
+	public Cell Set(Block block, bool add) {
 		Cell cell = ClosestCell((Vector2)block.transform.position);
-		Block addBlock = flag ? block : null;
+		Block addBlock = add ? block : null;
 		
 		for (int c = 0; c < block.colCount; c++) {
 			for (int r = 0; r < block.rowCount; r++) {
@@ -96,13 +96,11 @@ public class BlockGrid {
 	}
 	
 	public static Cell ClosestCell(Vector2 pos) {
-		Cell cell = new Cell(Mathf.RoundToInt(pos.x / Block.Size.x), Mathf.RoundToInt(pos.y / Block.Size.y));
-		return cell;
+		return new Cell(Mathf.RoundToInt(pos.x / Block.Size.x), Mathf.RoundToInt(pos.y / Block.Size.y));
 	}
 	
 	public static Cell CellAt(Vector2 pos) {
-		Cell cell = new Cell(Mathf.FloorToInt(pos.x / Block.Size.x), Mathf.FloorToInt(pos.y / Block.Size.y));
-		return cell;
+		return new Cell(Mathf.FloorToInt(pos.x / Block.Size.x), Mathf.FloorToInt(pos.y / Block.Size.y));
 	}
 	
 	public static Vector3 Midpoint(Cell cell, Cell normal) {

@@ -141,35 +141,35 @@ public class FlipBlock : Block {
 	}
 
 	public void ColorUp (bool changeMaterial) {
-		BlockColor pink = colorIds[0];
+		BlockColor top = colorIds[0];
 		colorIds[0] = colorIds[1];
 		colorIds[1] = colorIds[2];
 		colorIds[2] = colorIds[3];
-		colorIds[3] = pink;
+		colorIds[3] = top;
 	}
 
 	public void ColorLeft (bool changeMaterial) {
-		BlockColor pink = colorIds[0];
+		BlockColor top = colorIds[0];
 		colorIds[0] = colorIds[5];
 		colorIds[5] = colorIds[2];
 		colorIds[2] = colorIds[4];
-		colorIds[4] = pink;
+		colorIds[4] = top;
 	}
 
 	public void ColorRight (bool changeMaterial) {
-		BlockColor pink = colorIds[0];
+		BlockColor top = colorIds[0];
 		colorIds[0] = colorIds[4];
 		colorIds[4] = colorIds[2];
 		colorIds[2] = colorIds[5];
-		colorIds[5] = pink;
+		colorIds[5] = top;
 	}
 
 	public void ColorDown (bool changeMaterial) {
-		BlockColor pink = colorIds[0];
+		BlockColor top = colorIds[0];
 		colorIds[0] = colorIds[3];
 		colorIds[3] = colorIds[2];
 		colorIds[2] = colorIds[1];
-		colorIds[1] = pink;
+		colorIds[1] = top;
 	}
 
 	public override Action<Color> GetColorUpdateAction () {

@@ -42,7 +42,6 @@ public class HypnoWave : MonoBehaviour {
 		if (PuzzleController.instance.menuBar.solved) {
 			renderer.color *= Block.DarkenColor;
 		}
-		GameObject gameObject = this.gameObject;
 		LeanTween.alpha(gameObject, 1, 0.3f);
 	}
 
