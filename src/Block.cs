@@ -452,7 +452,7 @@ public class Block : MonoBehaviour {
         name += (c == 0 || !grid[c - 1, r]) ? "1" : "0";
         name += (c == colCount - 1 || !grid[c + 1, r]) ? "1" : "0";
         // Position
-        shadow.transform.localPosition = new Vector3(c * Block.Size.x, r * Block.Size.y - 0.32f, 9f);
+        shadow.transform.localPosition = new Vector3(c * Block.Size.x, r * Block.Size.y - 0.32f, ShadowZ);
         // Update sprite
         shadow.GetComponent<SpriteRenderer>().sprite = spritesheet.GetSpriteByName(name);
       }
@@ -633,9 +633,9 @@ public class Block : MonoBehaviour {
     get { return _linked; }
   }
 
-  public void SetLinked(bool flag) {
-    if (_linked != flag) {
-      _linked = flag;
+  public void SetLinked(bool linked) {
+    if (_linked != linked) {
+      _linked = linked;
       if (_linked) {
         if (LeanTween.isTweening(linkTweenId)) {
           LeanTween.cancel(spriteObject, linkTweenId);
@@ -797,8 +797,8 @@ public class Block : MonoBehaviour {
     string name = "sle" + _shapeString;
     GameObject sleepObj = (GameObject)Instantiate(Resources.Load<GameObject>("Sleep/" + name));
     sleepObj.name = "sleep";
-    BlockSprite blockSprite = sleepObj.GetComponent<BlockSprite>();
-    blockSprite.color = new Color(1f, 1f, 1f, alpha);
+    BlockSprite sprite = sleepObj.GetComponent<BlockSprite>();
+    sprite.color = new Color(1f, 1f, 1f, alpha);
     sleepObj.transform.parent = spriteTransform;
     sleepObj.transform.position = spriteTransform.position + new Vector3(0f, 0f, _typeId == BlockType.Flip ? -Block.Size.y - 0.2f : -0.2f);
     _sleepObject = sleepObj;
@@ -1121,16 +1121,16 @@ public class Block : MonoBehaviour {
       for (int r = 0; r < rowCount; r++) {
         myBox.x = Block.Size.x * c;
         myBox.y = Block.Size.y * r;
-        Box testBlock = iBox.UnionBox(myBox);
-        area += testBlock.area;
+        Box overlap = iBox.IntersectionBox(myBox);
+        area += overlap.area;
       }
     }
     return area;
   }
 
   public bool HitTest(Vector2 pos) {
-    Vector2 pos2 = pos - (Vector2)transform.position;
-    return BlockCollider.Grid(grid, Mathf.FloorToInt(pos2.x / Block.Size.x), Mathf.FloorToInt(pos2.y / Block.Size.y));
+    Vector2 localPos = pos - (Vector2)transform.position;
+    return BlockCollider.Grid(grid, Mathf.FloorToInt(localPos.x / Block.Size.x), Mathf.FloorToInt(localPos.y / Block.Size.y));
   }
 
   ////////////
@@ -1309,8 +1309,8 @@ public class Block : MonoBehaviour {
   }
 
   public bool MoveSnap() {
-    blockCollider.lockX = 3;
-    blockCollider.lockY = 3;
+    blockCollider.lockX = CollLock.Axis;
+    blockCollider.lockY = CollLock.Axis;
     Transform trans = masterTransform;
     Vector3 diff = dragGoal - trans.localPosition;
     float norSqrMag = diff.sqrMagnitude;
@@ -1327,8 +1327,8 @@ public class Block : MonoBehaviour {
   }
 
   public bool MoveSteppedSnap() {
-    blockCollider.lockX = 3;
-    blockCollider.lockY = 3;
+    blockCollider.lockX = CollLock.Axis;
+    blockCollider.lockY = CollLock.Axis;
     Transform trans = masterTransform;
     Vector3 diff = dragGoal - trans.localPosition;
     float norSqrMag = diff.sqrMagnitude;
@@ -1384,8 +1384,8 @@ public class Block : MonoBehaviour {
 
   public bool MoveTrainSegment() {
     if (!((TrainBlock)this).isHead) {
-      blockCollider.lockX = 3;
-      blockCollider.lockY = 3;
+      blockCollider.lockX = CollLock.Axis;
+      blockCollider.lockY = CollLock.Axis;
       return false;
     }
     return true;
@@ -1542,19 +1542,19 @@ public class Block : MonoBehaviour {
   }
 
   public void DetachGoos() {
-    bool flag = false;
+    bool anyBroken = false;
     if (_entangleId == Entangle.None) {
       if (DetachGoosPrivate()) {
-        flag = true;
+        anyBroken = true;
       }
     } else {
-      foreach (Block master in entangleMaster.blocks) {
-        if (master.DetachGoosPrivate()) {
-          flag = true;
+      foreach (Block block in entangleMaster.blocks) {
+        if (block.DetachGoosPrivate()) {
+          anyBroken = true;
         }
       }
     }
-    if (flag) {
+    if (anyBroken) {
       AudioSource.PlayClipAtPoint(PuzzleController.instance.stickyBreakSound, Vector3.zero);
     }
   }

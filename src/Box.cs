@@ -40,7 +40,7 @@ public struct Box {
     /**
      * The region inside both boxes, or a negative box if there is no intersection
      */
-    public Box UnionBox(Box box, float pad) {
+    public Box IntersectionBox(Box box, float pad) {
     // make inside box with negative width and negative height if outside
         Box inBox = new Box(0, 0, -1, -1);
         if (Intersects(box, pad)) {
@@ -57,7 +57,7 @@ public struct Box {
     /**
      * The region inside both boxes, or a negative box if there is no intersection
      */
-    public Box UnionBox(Box box) {
+    public Box IntersectionBox(Box box) {
         // make inside box with negative width and negative height if outside
         Box inBox = new Box(0, 0, -1, -1);
         if (Intersects(box)) {

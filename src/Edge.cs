@@ -16,22 +16,22 @@ public class Edge {
         case Direction.Left:
             normal = new Vector2(-1, 0);
             axis = Axis.X;
-            collLock = 44696234u;
+            collLock = CollLock.PositiveAll;
             break;
         case Direction.Right:
             normal = new Vector2(1, 0);
             axis = Axis.X;
-            collLock = 22348117u;
+            collLock = CollLock.NegativeAll;
             break;
         case Direction.Down:
             normal = new Vector2(0, -1);
             axis = Axis.Y;
-            collLock = 44696234u;
+            collLock = CollLock.PositiveAll;
             break;
         case Direction.Up:
             normal = new Vector2(0, 1);
             axis = Axis.Y;
-            collLock = 22348117u;
+            collLock = CollLock.NegativeAll;
             break;
         }
     }
