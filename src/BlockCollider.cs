@@ -515,7 +515,7 @@ public class BlockCollider {
 		else if (o < 0)
 			return CollLock.NegativeAll;
 
-		return 0;
+		return CollLock.None;
 	}
 
 	public Vector3 ConstrainVector(Vector3 v) {
